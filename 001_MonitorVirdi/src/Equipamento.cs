@@ -294,8 +294,8 @@ namespace MonitorVirdi
                         //2018121514283300083925;20181215;142831;2000252;1;1;E;129096
                         string[] campos = line.Split(';');
 
-                        vDadosAcessoAux.Cracha = campos[0];
-                        vDadosAcessoAux.DataHora = Functions.StrToDate(campos[1] + " " + campos[2]);
+                        vDadosAcessoAux.Cracha = Functions.LPad(campos[3], 16, '0');
+                        vDadosAcessoAux.DataHora = DateTime.ParseExact(campos[1] + campos[2], "yyyyMMddHHmmss", null);
                         string Valido = campos[4];
                         vDadosAcessoAux.outCanalLeitor = Functions.StrToIntDef(campos[5], 0);
                         vDadosAcessoAux.Sentido = campos[6];
@@ -372,7 +372,7 @@ namespace MonitorVirdi
 
                                             cmd.ExecuteNonQuery();
 
-                                            vDadosAcessoAux.Tabela = Functions.StrToIntDef(cmd.Parameters["@OUTRESULTADO"].ToString(), 0);
+                                            vDadosAcessoAux.Tabela = Functions.StrToIntDef(cmd.Parameters["@OUTRESULTADO"].Value.ToString(), 0);
                                             cmd.Dispose();
                                         }
                                     }

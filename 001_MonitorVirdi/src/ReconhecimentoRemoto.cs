@@ -351,7 +351,7 @@ namespace MonitorVirdi
                             rtn = m_UCBioAPI.GetTextFIRFromHandle(vHEnrolledFIR, out FIR, true);
                             if (rtn == 0)
                             {
-                                rtn = m_UCBioAPI.VerifyMatch(FIR, matchingFIR, ref vMatched, Payload);
+                                rtn = m_UCBioAPI.VerifyMatch(FIR, matchingFIR, out vMatched, Payload);
                             }                           
                             
                         }

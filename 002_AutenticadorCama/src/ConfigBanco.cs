@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Ini;
+using Integra;
 using Microsoft.Win32;
 
 
@@ -52,7 +53,7 @@ namespace AutenticadorCama
                 this.DataBase = sTemp.Substring(pos + 1); ;
             }
 
-            this.StringConnection = string.Format("User=SYSDBA;Password=<DB_PASSWORD>;Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Connection lifetime=10;Pooling=false;Packet Size=8192;LockTimeoutWaitTransactions=3;ServerType=0;", this.DataBase, this.Server, this.Port.ToString());
+            this.StringConnection = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Connection lifetime=10;Pooling=false;Packet Size=8192;LockTimeoutWaitTransactions=3;ServerType=0;", this.DataBase, this.Server, this.Port.ToString());
         }
     }    
 }

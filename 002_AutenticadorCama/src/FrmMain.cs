@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Ini;
+using Integra;
 using Microsoft.Win32;
 using FirebirdSql.Data.FirebirdClient;
 

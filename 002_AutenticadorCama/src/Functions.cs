@@ -5,57 +5,14 @@ using System.Data.Common;
 using System.Security;
 using System.Windows.Forms;
 
-namespace AutenticadorCama
+namespace Integra
 {
     /// <summary>
     /// Static helpers for Firebird queries, file dialogs, tab selection, time parsing and
     /// command-line lookup.
     /// </summary>
-    public static class Functions
+    public static partial class Functions
     {
-
-        /// <summary>
-        /// Closes and disposes the reader and nulls the caller's variable, so repeated calls do
-        /// nothing more. Returns false only if closing throws.
-        /// </summary>
-        public static bool CloseReader(ref FbDataReader reader)
-        {
-
-            try
-            {
-                if ((object)reader != null)
-                {
-                    reader.Close();
-                    ((DbDataReader)reader).Dispose();
-                }
-                reader = null;
-                return true;
-
-            }
-            catch (Exception ex)
-            {
-            }
-            return false;
-        }
-
-        /// <summary>
-        /// The caller owns the returned reader and must close it. With FecharReader true the query
-        /// runs, the reader is closed right away and null is returned.
-        /// </summary>
-        public static FbDataReader ExecuteQuery(ref FbConnection connection, string queryString, bool FecharReader = false)
-        {
-            FbCommand cmd = new FbCommand(queryString, connection);
-            // 3600 * 2 = 7200 seconds.
-            cmd.CommandTimeout = 3600 * 2; // 2h
-            FbDataReader result = cmd.ExecuteReader();
-            if (FecharReader)
-            {
-                Functions.CloseReader(ref result);
-                cmd.Dispose();
-                return null;
-            }
-            return result;
-        }
 
         /// <summary>
         /// Returns an empty string when the user cancels the dialog.
@@ -161,23 +118,6 @@ namespace AutenticadorCama
             result = new DateTime(1988, 8, 1, 0, 0, 0, 0); ;
             return result;
 
-        }
-        /// <summary>
-        /// Returns the index just after the matching argument, so the caller can read that
-        /// argument's value. The match ignores case and surrounding spaces. Returns -1 when absent.
-        /// </summary>
-        public static int GetidxParam(string param)
-        {
-            var param2 = param.Trim().ToUpper();
-            for (int i = 0; i < Environment.GetCommandLineArgs().Length; i++)
-            {
-                var arg = Environment.GetCommandLineArgs()[i].Trim().ToUpper();
-                if (arg.Length >= param2.Length && arg.Equals(param2))
-                {
-                    return i + 1;
-                }
-            }
-            return -1;
         }
     }
 }

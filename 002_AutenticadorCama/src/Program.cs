@@ -10,13 +10,13 @@ using System.Drawing;
 using FirebirdSql.Data.FirebirdClient;
 
 
-namespace AutenticadorCama
+namespace Integra
 {
     /// <summary>
     /// Shared helpers for the access station: string padding for the 16-column display, message
     /// boxes, command-line lookup and Firebird query and connection handling.
     /// </summary>
-    public static class Functions
+    public static partial class Functions
     {
         public static string IfThen(bool b, string sTrue, string sFalse = "")
         {
@@ -355,6 +355,8 @@ namespace AutenticadorCama
 
 
         
+        public static int IncrementaFromMax(FbConnection con, string table_name, string col_name) => IncrementaFromMax(ref con, table_name, col_name);
+
         /// <summary>
         /// Returns one above the current maximum. For MAX = 7 it gives 8. An empty table gives 2,
         /// not 1, because COALESCE substitutes 1 before adding 1. Table and column names are placed
@@ -433,6 +435,8 @@ namespace AutenticadorCama
             return ds;
         }
 
+
+        public static FbDataReader ExecuteQuery(FbConnection myconn, string query, bool readFirst = true) => ExecuteQuery(ref myconn, query, readFirst);
 
         /// <summary>
         /// myconn is passed by ref because a failed first attempt replaces it with a new

@@ -1,4 +1,5 @@
 using AutenticadorCama;
+using Integra;
 using FirebirdSql.Data.FirebirdClient;
 using System;
 using System.Collections.Generic;

@@ -61,6 +61,7 @@ namespace UCBioBSP
         {
 			if (!confCarregado)
 			{
+				carregarConfigs();
 				confCarregado = true;
 			}
 
@@ -167,6 +168,7 @@ namespace UCBioBSP
         {
 			if (!confCarregado)
 			{
+				carregarConfigs();
 				confCarregado = true;
 			}
 
@@ -263,7 +265,7 @@ namespace UCBioBSP
 
 			int numTemplateRetornados;
 
-			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados);
+			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados, false);
 
 			firResp.Format = 0;
 			// The quality placed in the header is computed from whatever buffer getTemplatesData
@@ -293,7 +295,7 @@ namespace UCBioBSP
 
 			int numTemplateRetornados;
 
-			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados);
+			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados, false);
 
 			firResp.Format = 0;
 			firResp.Header = virdi.getFirHeader(numTemplateRetornados, cama.calculaQualidade(templates));
@@ -343,7 +345,7 @@ namespace UCBioBSP
 
 			int numTemplateRetornados;
 
-			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados);
+			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados, false);
 
 			if (ret == 0)
 			{
@@ -378,7 +380,7 @@ namespace UCBioBSP
 
 			int numTemplateRetornados;
 
-			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados);
+			uint ret = cama.getTemplatesData(handle, out templates, out numTemplateRetornados, false);
 
 			if (ret == 0)
 			{
@@ -539,7 +541,7 @@ namespace UCBioBSP
 			{
 				//Se o tipo de identificador é o Handle.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
-					ret = cama.getTemplatesData(*piFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados);
+					ret = cama.getTemplatesData(*piFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
 					break;
 
 				//Se o tipo de identificador é o FIR específico.
@@ -948,7 +950,7 @@ namespace UCBioBSP
 			{
 				//Se o tipo de identificador é o Handle.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
-					status = cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados);
+					status = cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
 					break;
 
 				//Se o tipo de identificador é o FIR específico.
@@ -1103,7 +1105,7 @@ namespace UCBioBSP
 			{
 				//Se o tipo de identificador é o Handle.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
-					uint saltoDig = cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados);
+					uint saltoDig = cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
 
 					break;
 
