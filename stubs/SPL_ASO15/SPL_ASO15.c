@@ -152,12 +152,12 @@ int SFEP_CreateTemplate(unsigned char *t)
     return OK;
 }
 
-/* Junta três capturas sem o byte de cabeçalho (497 bytes cada) em um template pela média. */
+/* Junta as três capturas que vêm em sequência (498 bytes cada) em um template pela média. */
 int SFEP_GetTemplateForRegister(const unsigned char *t3, unsigned char *t)
 {
-    const int n = TAM_TEMPLATE - 1;
-    t[0] = 1;
-    for (int i = 0; i < n; i++) t[1 + i] = (unsigned char)((t3[i] + t3[n + i] + t3[2 * n + i]) / 3);
+    t[0] = t3[0];
+    for (int i = 1; i < TAM_TEMPLATE; i++)
+        t[i] = (unsigned char)((t3[i] + t3[TAM_TEMPLATE + i] + t3[2 * TAM_TEMPLATE + i]) / 3);
     return OK;
 }
 
