@@ -25,17 +25,19 @@ namespace Testes
         public Monitor()
         {
             int portaTerminal = Apoio.PortaLivre(), portaEstacoes = Apoio.PortaLivre();
-            Banco.Executa("INSERT INTO CONFIGURACOESGERAIS (CODIGO, NUMSERIE, PRODUTO, PORTACONTROLADOR) VALUES (1, '00000-00', 'iControl', @p0)", portaEstacoes.ToString());
+            Banco.Executa("INSERT INTO CONFIGURACOESGERAIS (CODIGO, NUMSERIE, PRODUTO, PORTACONTROLADOR, ALERTADIASVENCIMENTO, MSGALERTAVENCIMENTO) VALUES (1, '00000-00', 'iControl', @p0, 5, 'MENSALIDADE VENCE EM XX')", portaEstacoes.ToString());
             Banco.Executa("INSERT INTO TERMINAIS (CODIGO, MODELOTERMINAL, IP, PORTATCP, CONTROLA_REFEITORIO, DIGITAL_REMOTO, RRD_1_N) VALUES (1, 'AC-2000', '127.0.0.1', @p0, 'S', 'S', 'S')", portaTerminal);
             Banco.Executa("INSERT INTO REFEICOES (CODIGO, HORAINICIO, HORAFIM) VALUES (2, '14:00:00', '15:00:00')");
-            string[] pedestres = { "1, 'ANA', '0000000000000101', 'S'", "2, 'BETO', '0000000000000102', 'N'", "3, 'CAIO', '0000000000000103', 'S'", "4, 'DORA', '0000000000000104', 'S'" };
+            string[] pedestres = { "1, 'ANA', '0000000000000101', 'S'", "2, 'BETO', '0000000000000102', 'N'", "3, 'CAIO', '0000000000000103', 'S'", "4, 'DORA', '0000000000000104', 'S'", "5, 'EVA', '0000000000000105', 'S'", "6, 'FABIO', '0000000000000106', 'S'" };
             foreach (string p in pedestres)
                 Banco.Executa("INSERT INTO PEDESTRES (CODIGO, NOME, CRACHA, ATIVO) VALUES (" + p + ")");
-            foreach (int p in new[] { 1, 2, 4 })
+            foreach (int p in new[] { 1, 2, 4, 5, 6 })
                 Banco.Executa("INSERT INTO TERMINAIS_PEDESTRES (CODTERMINAL, CODPEDESTRE) VALUES (1, @p0)", p);
             Banco.Executa("INSERT INTO DIGITAIS (CODIGO, CODPEDESTRE, CODDEDO, DIGITAL_VIRDI) VALUES (1, 1, 0, @p0)", Apoio.TextoFir("dedo1.bmp"));
             Banco.Executa("INSERT INTO MENSAGENS (CODMENSAGEM, LINHA1, LINHA2) VALUES (1, 'PROCURE A', 'SECRETARIA')");
             Banco.Executa("INSERT INTO MENSAGEM_PEDESTRE (CODMENSAGEM, CODPEDESTRE, DATAINICIO, DATAFIM) VALUES (1, 4, CURRENT_DATE - 1, CURRENT_DATE + 1)");
+            Banco.Executa("UPDATE PEDESTRES SET VENCIMENTO_EXAME_MEDICO = CURRENT_DATE WHERE CODIGO = 5");
+            Banco.Executa("INSERT INTO MENSALIDADE (CODIGO, CODPEDESTRE, VENCIMENTO, VALOR_PAGO) VALUES (1, 6, CURRENT_DATE + 3, 0)");
 
             File.WriteAllText(Path.Combine(Apoio.Pasta, "Termcontrol.ini"), "[Config_BD]\nStringConexao=127.0.0.1/3050:" + Banco.Arquivo + "\n");
             TcpListener terminal = new TcpListener(IPAddress.Loopback, portaTerminal);
@@ -153,6 +155,8 @@ namespace Testes
 
             Assert.Equal("RESPOSTA;L;      ANA       ;ENTRADA LIBERADA", Passagem("101", null));
             Assert.Equal("RESPOSTA;L;   PROCURE A    ;   SECRETARIA   ", Passagem("104", null));
+            Assert.Equal("RESPOSTA;L;SEU EXAME MEDICO;   VENCE HOJE   ", Passagem("105", null));
+            Assert.Equal("RESPOSTA;L;MENSALIDADE VENC;E EM 03 DIAS    ", Passagem("106", null));
             Assert.Equal("RESPOSTA;B;0000000000000555; NAO CADASTRADO ", Passagem("555", null));
             Assert.Equal("RESPOSTA;L;      ANA       ;ENTRADA LIBERADA", Passagem("101", "dedo1.bmp"));
             Assert.Equal("RESPOSTA;B;  DIGITAL NAO   ;    CONFERE     ", Passagem("101", "dedo2.bmp"));
@@ -160,8 +164,8 @@ namespace Testes
             Assert.Equal("RESPOSTA;B;                ; NAO CADASTRADO ", Passagem("", "dedo1.bmp"));
 
             List<object[]> historico = m.Banco.Linhas("SELECT CRACHA, ESTADO, MSGERRO FROM HISTORICO WHERE ORIGEM = 'T' ORDER BY ACESSO");
-            Assert.Equal(new[] { "L", "L", "B", "L", "B", "B" }, historico.Select(h => (string)h[1]));
-            Assert.Equal("Digital não confere", historico[4][2]);
+            Assert.Equal(new[] { "L", "L", "L", "L", "B", "L", "B", "B" }, historico.Select(h => (string)h[1]));
+            Assert.Equal("Digital não confere", historico[6][2]);
         }
     }
 
