@@ -8,8 +8,8 @@ using System.Windows.Forms;
 namespace Integra
 {
     /// <summary>
-    /// Static helpers for Firebird queries, file dialogs, tab selection, time parsing and
-    /// command-line lookup.
+    /// Static helpers for file dialogs, tab selection and time parsing; the Firebird query and
+    /// command-line helpers are in Program.cs.
     /// </summary>
     public static partial class Functions
     {
