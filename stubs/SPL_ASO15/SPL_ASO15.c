@@ -70,11 +70,11 @@ static double diferenca(const unsigned char *a, const unsigned char *b)
 }
 
 /* Nível 1 aceita a maior diferença média, nível 9 a menor. */
-static int confere(const unsigned char *a, const unsigned char *b, unsigned char nivel)
+static double tolerancia(unsigned char nivel)
 {
     if (nivel < 1) nivel = 1;
     if (nivel > 9) nivel = 9;
-    return diferenca(a, b) <= 4 * (10 - nivel);
+    return 4 * (10 - nivel);
 }
 
 int SFEP_Initialize(void) { if (iniciado) return JA_INICIADO; iniciado = 1; return OK; }
@@ -163,7 +163,7 @@ int SFEP_GetTemplateForRegister(const unsigned char *t3, unsigned char *t)
 
 int SFEP_Match2Template(const unsigned char *a, const unsigned char *b, unsigned char nivel)
 {
-    return confere(a, b, nivel) ? OK : NAO_IDENTIFICADO;
+    return diferenca(a, b) <= tolerancia(nivel) ? OK : NAO_IDENTIFICADO;
 }
 
 int SFEP_Enroll(const unsigned char *t, uint32_t *usuario, uint8_t *dedo, uint8_t *duplicado)
@@ -182,9 +182,11 @@ int SFEP_Enroll(const unsigned char *t, uint32_t *usuario, uint8_t *dedo, uint8_
 int SFEP_Identify(const unsigned char *t, uint32_t *usuario, uint8_t *dedo, uint8_t *amostra, unsigned char nivel)
 {
     int melhor = -1;
-    for (int i = 0; i < total; i++)
-        if (confere(t, banco[i].t, nivel) && (melhor < 0 || diferenca(t, banco[i].t) < diferenca(t, banco[melhor].t)))
-            melhor = i;
+    double limite = tolerancia(nivel), menor = 0;
+    for (int i = 0; i < total; i++) {
+        double d = diferenca(t, banco[i].t);
+        if (d <= limite && (melhor < 0 || d < menor)) { melhor = i; menor = d; }
+    }
     if (melhor < 0) return NAO_IDENTIFICADO;
     *usuario = banco[melhor].usuario;
     *dedo = banco[melhor].dedo;
