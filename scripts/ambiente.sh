@@ -1,11 +1,12 @@
 #!/usr/bin/env bash
-# Instala o que falta (Mono, Xvfb, gcc, Firebird 3), inicia o servidor Firebird em 127.0.0.1:3050 com
+# Instala o que falta (Mono, Xvfb, xdotool, gcc, Firebird 3), inicia o servidor Firebird em 127.0.0.1:3050 com
 # SYSDBA/masterkey e, se receber um caminho, cria ali o banco com database/schema.sql.
 set -e
 raiz=$(cd "$(dirname "$0")/.." && pwd)
 faltam=""
 command -v mono >/dev/null || faltam="$faltam mono-complete"
 command -v xvfb-run >/dev/null || faltam="$faltam xvfb xauth"
+command -v xdotool >/dev/null || faltam="$faltam xdotool"
 command -v gcc >/dev/null || faltam="$faltam gcc"
 [ -x /usr/sbin/firebird ] || faltam="$faltam firebird3.0-server"
 command -v isql-fb >/dev/null || faltam="$faltam firebird3.0-utils"

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -27,6 +28,14 @@ namespace Testes
             Assert.Equal(534 & 0xFF, Autentica(1, "dedo2.bmp"));
             Assert.Equal(534 & 0xFF, Autentica(2, "dedo1.bmp"));
             Assert.Equal(534 & 0xFF, Autentica(3, "dedo1.bmp"));
+
+            // Sem dedo no leitor: a caixa de erro é confirmada com Enter e o programa sai com 160.
+            using (Programa p = new Programa("AutenticadorCama.exe", "/s 1", null))
+            {
+                for (int i = 0; i < 30 && !p.Processo.WaitForExit(1000); i++)
+                    Process.Start("xdotool", "key Return").WaitForExit();
+                Assert.Equal(160, p.Termina());
+            }
         }
     }
 }

@@ -158,9 +158,12 @@ namespace AutenticadorCama
             {
                 Functions.InformaErro("Erro durante a autenticação: " + ex.Message);
             }
-            // Reached on every path, including early returns from the try block, so the form
-            // closes and the process exits with the code set above.
-            Application.Exit();
+            finally
+            {
+                // The finally runs on every path, including early returns from the try block, so
+                // the form closes and the process exits with the code set above.
+                Application.Exit();
+            }
         }
 
         /// <summary>
