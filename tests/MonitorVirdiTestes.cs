@@ -191,11 +191,17 @@ namespace Testes
             string cracha;
             Assert.Equal(0, frm.reconhecimentoRemoto.Identify_1_N(template, out cracha, conn));
             frm.AddDigitalRRD(new List<int> { 5 });
+            // A carga da digital fecha a conexão que abriu: só ficam a do teste e a da consulta.
+            Assert.Equal(2, Convert.ToInt32(banco.Linhas("SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$SYSTEM_FLAG = 0")[0][0]));
             Assert.Equal(5, frm.reconhecimentoRemoto.Identify_1_N(template, out cracha, conn));
             Assert.Equal("0000000000000101", cracha);
             frm.reconhecimentoRemoto.RemoveDigitaisRRD(1, 6);
             Assert.Equal(0, frm.reconhecimentoRemoto.Identify_1_N(template, out cracha, conn));
             conn.Close();
+
+            // A conexão nova vai ao banco pedido, não ao das configurações do monitor.
+            frm.vConfigBanco.StringConnection = banco.StringConexao.Replace(banco.Arquivo, banco.Arquivo + ".outro");
+            Assert.Equal(System.Data.ConnectionState.Open, Funcoes.NewFBConnection(banco.StringConexao, frm).State);
         }
     }
 }

@@ -29,6 +29,8 @@ namespace Testes
         {
             uint handle, armazenado = 0, hFIR = 0, payload = 0;
             MetodosExportados.UCBioAPI_Init(out handle);
+            // A configuração foi lida: o SwitchCV.ini só com TIPO_LEITOR é reescrito com as três chaves.
+            Assert.Contains("TIPO_QUALIDADE_BIO_MINIMA_CADASTRO", System.IO.File.ReadAllText(Apoio.Arquivo("SwitchCV.ini")));
             Assert.Equal(0u, MetodosExportados.UCBioAPI_OpenDevice(handle, 0));
             string recusa = null;
             Timer timer = new Timer { Interval = 200 };
@@ -74,6 +76,29 @@ namespace Testes
             Assert.Equal(0u, busca.Identify(h, 4, out achado, null));
             Assert.Equal(7u, achado.ID);
             Assert.Equal(2, achado.FingerID);
+
+            // Terminate com o handle que Init deu fecha o leitor.
+            Assert.Equal(0u, MetodosExportados.UCBioAPI_Terminate(handle));
+            Assert.False(new CamaBio().Iniciada);
+        }
+
+        [Fact]
+        public unsafe void ComparacaoEExportacaoRecusamEntradaSemTemplate()
+        {
+            UCBioAPI api = new UCBioAPI();
+            UCBioAPI.Type.FIR_TEXTENCODE dedo1 = new UCBioAPI.Type.FIR_TEXTENCODE { IsWideChar = true, TextFIR = Apoio.TextoFir("dedo1.bmp") };
+            bool iguais;
+            Assert.Equal(0u, api.VerifyMatch(dedo1, dedo1, out iguais, null));
+            Assert.True(iguais);
+            // O FIR texto vazio não é comparado com o template da chamada anterior.
+            Assert.NotEqual(0u, api.VerifyMatch(dedo1, new UCBioAPI.Type.FIR_TEXTENCODE { IsWideChar = true, TextFIR = "" }, out iguais, null));
+            Assert.False(iguais);
+
+            uint desconhecido = 500;
+            VirdiDefinicoes._UCBioAPI_INPUT_FIR entrada = new VirdiDefinicoes._UCBioAPI_INPUT_FIR { Form = VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE };
+            entrada.InputFIR.FIRinBSP = &desconhecido;
+            VirdiDefinicoes._UCBioAPI_EXPORT_DATA exportado;
+            Assert.Equal(1u, MetodosExportados.UCBioAPI_FIRToTemplate(1, &entrada, out exportado, 0));
         }
 
         [Fact]

@@ -17,10 +17,10 @@ namespace MonitorVirdi
 
         public ClientSkt(int porta, string ip)
         {
-            sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             // IPAddress.Parse runs outside the try, so a malformed ip throws out of the
-            // constructor instead of leaving Conectado false.
+            // constructor instead of leaving Conectado false, before any socket is created.
             endPoint = new IPEndPoint(IPAddress.Parse(ip), porta);
+            sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 sck.Connect(endPoint);
@@ -28,6 +28,7 @@ namespace MonitorVirdi
             }
             catch
             {
+                sck.Close();
                 Console.WriteLine("unable to connect " + ip);
             }
         }
@@ -54,8 +55,10 @@ namespace MonitorVirdi
             {
                 Thread.Sleep(500);
                 byte[] rec = new byte[255];
-                // Receive blocks until data arrives and returns 0 once the peer closes.
+                // Receive blocks until data arrives and returns 0 once the peer closes, which ends
+                // the loop.
                 int rev = sck.Receive(rec, 0, rec.Length, SocketFlags.None);
+                if (rev == 0) break;
                 // Trims the buffer to the bytes actually read; 12 bytes received gives length 12,
                 // not 255.
                 Array.Resize(ref rec, rev);

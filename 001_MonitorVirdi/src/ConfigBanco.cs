@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace MonitorVirdi
 {
 	/// <summary>
-	/// Database settings built from the Config_BD/StringConexao entry of Termcontrol.ini next to
-	/// the executable.
+	/// Database settings built from the Config_BD entries of Termcontrol.ini next to the
+	/// executable: StringConexao, and Usuario and Senha (SYSDBA and masterkey when absent).
 	/// </summary>
 	public class ConfigBanco
 	{
@@ -85,7 +85,9 @@ namespace MonitorVirdi
 				this.Server = this.Server.Substring(0, this.Server.IndexOf("/"));
 			}
 			this.DataBase = text.Substring(num + 1);
-			this.StringConnection = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Role=;Connection lifetime=0;Pooling=true;Connection timeout=5;MinPoolSize=0;MaxPoolSize=1000;Packet Size=8192;ServerType=0", this.DataBase, this.Server, this.Port.ToString());
+			string usuario = iniFile.IniReadValue("Config_BD", "Usuario");
+			string senha = iniFile.IniReadValue("Config_BD", "Senha");
+			this.StringConnection = string.Format("User={3};Password={4};Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Role=;Connection lifetime=0;Pooling=true;Connection timeout=5;MinPoolSize=0;MaxPoolSize=1000;Packet Size=8192;ServerType=0", this.DataBase, this.Server, this.Port.ToString(), Integra.Functions.IfThen(usuario == "", "SYSDBA", usuario), Integra.Functions.IfThen(senha == "", "masterkey", senha));
 		}
 	}
 }

@@ -195,6 +195,10 @@ namespace MonitorVirdi
                         // wraps from 9 back to 0, and it gives up when it reaches 5. With slots
                         // 6–9 and 0–4 all taken, that template is not stored.
                         seq = ultimocoddedo + 1;
+                        if (seq > 9)
+                        {
+                            seq = 0;
+                        }
                         do
                         {
                             FbDataReader rs = Functions.ExecuteQuery(conn, "SELECT CODIGO FROM DIGITAIS WHERE CODPEDESTRE = " + codpedestre.ToString() + " AND DIGITAL_VIRDI IS NOT NULL AND CODDEDO = " + seq.ToString(), true);

@@ -170,7 +170,7 @@ namespace MonitorVirdi
 		/// </summary>
 		public static FbConnection NewFBConnection(string stringConnection, FrmMain frm)
 		{
-			FbConnection fbconn = new FbConnection(frm.vConfigBanco.StringConnection);
+			FbConnection fbconn = new FbConnection(stringConnection);
 			try
 			{
 				fbconn.Open();

@@ -248,7 +248,7 @@ namespace MonitorVirdi
                     } while (Reader.Read());
 
                     Integra.Functions.CloseReader(ref Reader);   
-                    
+                    Integra.Functions.FinalizeConn(ref conn);
                     return 0; // OK
                     
                 }
@@ -258,6 +258,7 @@ namespace MonitorVirdi
                         frm.AddLog("Erro ao inicializar fastSearchDB: " + ex.ToString());
                     
                     Integra.Functions.CloseReader(ref Reader);
+                    Integra.Functions.FinalizeConn(ref conn);
                     return 1;
                 }
                 
@@ -289,6 +290,7 @@ namespace MonitorVirdi
                 if (frm.Debug)
                     frm.AddLog("Erro ao prcessar cartão: " + ex.ToString());
             }
+            Integra.Functions.CloseReader(ref Reader);
             return "";
         }
 
@@ -455,10 +457,10 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
 
         public void RemoveDigitaisRRD(int codPed, int codDedo)
         {
-            // This opens its own connection from the form's settings and always closes it in
-            // finally.
+            // This opens its own connection from the form's settings and always closes it, and the
+            // reader, in finally.
             FbConnection conn = Funcoes.NewFBConnection(frm.vConfigBanco.StringConnection, frm);
-
+            FbDataReader Reader = null;
             try
             {
                 string sql = "SELECT CODIGO FROM DIGITAIS WHERE CODPEDESTRE = " + codPed.ToString();
@@ -469,7 +471,7 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
                     sql = sql + " AND CODDEDO = " + codDedo.ToString();
                 }
 
-                FbDataReader Reader = Integra.Functions.ExecuteQuery(conn, sql, true);
+                Reader = Integra.Functions.ExecuteQuery(conn, sql, true);
 
                 if ((Reader != null) && (Reader.HasRows))
                 {
@@ -488,6 +490,7 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
             }
             finally
             {
+                Integra.Functions.CloseReader(ref Reader);
                 Integra.Functions.FinalizeConn(ref conn);
             }
         }

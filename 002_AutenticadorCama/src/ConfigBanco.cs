@@ -33,6 +33,7 @@ namespace AutenticadorCama
 
             //busca server/porta/bd
             string arqIni = dirApp + "\\iClube.ini";
+            string usuario = "", senha = "";
             if (File.Exists(arqIni))
             {
                 //Carrega o arquivo 
@@ -51,9 +52,11 @@ namespace AutenticadorCama
                 // Everything after the first colon is the database path, so a drive letter's colon
                 // stays in it.
                 this.DataBase = sTemp.Substring(pos + 1); ;
+                usuario = ArquivoIni.IniReadValue("Config_BD", "Usuario");
+                senha = ArquivoIni.IniReadValue("Config_BD", "Senha");
             }
 
-            this.StringConnection = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Connection lifetime=10;Pooling=false;Packet Size=8192;LockTimeoutWaitTransactions=3;ServerType=0;", this.DataBase, this.Server, this.Port.ToString());
+            this.StringConnection = string.Format("User={3};Password={4};Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Connection lifetime=10;Pooling=false;Packet Size=8192;LockTimeoutWaitTransactions=3;ServerType=0;", this.DataBase, this.Server, this.Port.ToString(), Functions.IfThen(usuario == "", "SYSDBA", usuario), Functions.IfThen(senha == "", "masterkey", senha));
         }
     }    
 }

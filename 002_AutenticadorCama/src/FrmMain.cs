@@ -98,6 +98,7 @@ namespace AutenticadorCama
                 if (cap != ret)
                 {
                     Functions.InformaErro("Erro ao configurar imagem: " + cap.ToString());
+                    SFEP_Uninitialize();
                     return;
                 }
                 AddLog("Coloque o dedo no leitor", false);
@@ -106,6 +107,7 @@ namespace AutenticadorCama
                 if (cap != ret)
                 {
                     Functions.InformaErro("Erro ao capturar imagem: " + cap.ToString());
+                    SFEP_Uninitialize();
                     return;
                 }
                 TSFEP_USER_FPDATA tUserFPData = new TSFEP_USER_FPDATA();
@@ -115,6 +117,7 @@ namespace AutenticadorCama
                 if (cap != ret)
                 {
                     Functions.InformaErro("Erro ao criar template: " + cap.ToString());
+                    SFEP_Uninitialize();
                     return;
                 }
                 // The reader is released right after capture, before the database work; the
@@ -136,21 +139,30 @@ namespace AutenticadorCama
                     byte[] userTemplate = new byte[498];
                     Array.Copy(tUserFPData.abData, userTemplate, 498);
                     FbConnection dbconn = Functions.PrepareConnF(config.StringConnection); // Passando conexão de parâmetro.
-                    string[] commandLineArgs = Environment.GetCommandLineArgs();
-                    // The stored print id is the argument following "/s"; a missing or non-numeric
-                    // value throws and is reported by the catch, keeping exit code 160.
-                    int idImpressaoDigital = Convert.ToInt32(commandLineArgs[Functions.GetidxParam("/s") + 1]);                    
-                    if (_rec.VerifyUser_1_1(userTemplate, idImpressaoDigital, ref dbconn))
+                    try
                     {
-                        Environment.ExitCode = AUTENTICADO;
+                        string[] commandLineArgs = Environment.GetCommandLineArgs();
+                        // The stored print id is the argument following "/s"; a missing or non-numeric
+                        // value throws and is reported by the catch, keeping exit code 160.
+                        int idImpressaoDigital = Convert.ToInt32(commandLineArgs[Functions.GetidxParam("/s") + 1]);                    
+                        if (_rec.VerifyUser_1_1(userTemplate, idImpressaoDigital, ref dbconn))
+                        {
+                            Environment.ExitCode = AUTENTICADO;
+                        }
+                        else
+                        {
+                            Environment.ExitCode = ERROR_NAO_AUTENTICADO;
+                        }
                     }
-                    else
+                    finally
                     {
-                        Environment.ExitCode = ERROR_NAO_AUTENTICADO;
+                        // Runs before the catch below, so the connection and the engine are
+                        // released after an exception too.
+                        Functions.FinalizeConn(ref dbconn);
+                        _rec.FinalizeRRD();
+                        cap = SFEP_Uninitialize();
+                        _rec = null;
                     }
-                    _rec.FinalizeRRD();
-                    cap = SFEP_Uninitialize();
-                    _rec = null;
                 }
 
             }

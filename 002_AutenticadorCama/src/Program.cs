@@ -120,9 +120,11 @@ namespace Integra
         {
             try
             {
-                Ping pingSender = new Ping();
-                PingReply reply = pingSender.Send(h);
-                return reply.Status.ToString() == "Success";
+                using (Ping pingSender = new Ping())
+                {
+                    PingReply reply = pingSender.Send(h);
+                    return reply.Status.ToString() == "Success";
+                }
             }
             catch
             {
@@ -190,7 +192,11 @@ namespace Integra
             MemoryStream mStream = new MemoryStream();
             byte[] pData = blob;
             mStream.Write(pData, 0, Convert.ToInt32(pData.Length));
-            Bitmap bm = new Bitmap(mStream, false);
+            Bitmap bm;
+            // The bitmap read from the stream needs it for its whole life, so a copy that does
+            // not is returned and the stream can be disposed.
+            using (Bitmap lido = new Bitmap(mStream, false))
+                bm = new Bitmap(lido);
             mStream.Dispose();
             return bm;
         }

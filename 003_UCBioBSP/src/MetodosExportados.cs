@@ -52,8 +52,21 @@ namespace UCBioBSP
 		public static VirdiDefinicoes._UCBioAPI_IMAGE_DATA ID;
         public static VirdiDefinicoes.FIR firResp = new VirdiDefinicoes.FIR();
 		private static String FileName;
+		private static GCHandle dadosFixados;
 		private static String FileNameMatriz = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
+
+		/// <summary>
+		/// Pins the buffer whose address goes out to the caller, until the next call pins another
+		/// one in its place.
+		/// </summary>
+		private static IntPtr fixarDados(object dados)
+		{
+			if (dadosFixados.IsAllocated)
+				dadosFixados.Free();
+			dadosFixados = GCHandle.Alloc(dados, GCHandleType.Pinned);
+			return dadosFixados.AddrOfPinnedObject();
+		}
 
 		#region Funções de Biometria
 
@@ -79,10 +92,10 @@ namespace UCBioBSP
             return 0;
         }
 
-        public static uint UCBioAPI_SetLiveDetectLevel(uint UCBioAPI_HANDLE_PTR)
+        public static uint UCBioAPI_SetLiveDetectLevel(uint UCBioAPI_HANDLE_PTR, uint nLevel)
         {
             if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_SetLiveDetectLevel(UCBioAPI_HANDLE_PTR));
+                return (UCBioBSPV.UCBioAPI_SetLiveDetectLevel(UCBioAPI_HANDLE_PTR, nLevel));
             return 0;
         }
 
@@ -104,7 +117,7 @@ namespace UCBioBSP
         {
 			if (gUtilizarVirdi)
                 return (UCBioBSPV.UCBioAPI_Terminate(UCBioAPI_HANDLE_PTR));
-			else if (UCBioAPI_HANDLE_PTR == 0)
+			else if (UCBioAPI_HANDLE_PTR == 1)
 				return cama.fechar(UCBioAPI_HANDLE_PTR);
 			
 			return 0;
@@ -259,7 +272,7 @@ namespace UCBioBSP
                 return (UCBioBSPV.UCBioAPI_GetFIRFromHandle(handle, pFIR2));
 		
 			// The template is written into the shared static buffer, so each call replaces the
-			// data from the previous call.
+			// data from the previous call. The buffer stays pinned until then.
 			Array.Resize(ref templates, 498);
 			templates = new byte[498];
 
@@ -274,10 +287,7 @@ namespace UCBioBSP
 
 			if (ret == 0)
 			{
-				fixed (byte* xpt = &templates[0])
-				{
-					firResp.Data = xpt;
-				}
+				firResp.Data = (byte*)fixarDados(templates);
 
 				Marshal.StructureToPtr(firResp, pFIR2, false);
 			}
@@ -302,10 +312,7 @@ namespace UCBioBSP
 
 			if (ret == 0)
 			{
-				fixed (byte* xpt = &templates[0])
-				{
-					firResp.Data = xpt;
-				}
+				firResp.Data = (byte*)fixarDados(templates);
 
 				Marshal.StructureToPtr(firResp, pFIR2, false);
 			}
@@ -355,10 +362,7 @@ namespace UCBioBSP
 				String textFir = Convert.ToBase64String(templates);
 				charTextFir = textFir.ToCharArray();
 
-				fixed (char* xpt = &charTextFir[0])
-				{
-					pTextFIR.TextFIR = xpt;
-				}
+				pTextFIR.TextFIR = (char*)fixarDados(charTextFir);
 
 				pTextFIR.IsWideChar = true;
 			}
@@ -387,10 +391,7 @@ namespace UCBioBSP
 				textoUTF16 = Convert.ToBase64String(templates);
 				charTextFir = textoUTF16.ToCharArray();
 
-				fixed (char* xpt = &charTextFir[0])
-				{
-					pTextFIR.TextFIR = xpt;
-				}
+				pTextFIR.TextFIR = (char*)fixarDados(charTextFir);
 
 				pTextFIR.IsWideChar = true;
 			}
@@ -459,9 +460,7 @@ namespace UCBioBSP
                 return (UCBioBSPV.UCBioAPI_VerifyMatch(handle, FIR1, FIR2, out compativeis));
 
 			compativeis = false;
-			cama.ComparaTemplates(FIR1, FIR2, out compativeis);
-
-			return 0;
+			return cama.ComparaTemplates(FIR1, FIR2, out compativeis);
         }
 
         public static unsafe uint UCBioAPI_VerifyMatchEx(uint handle, VirdiDefinicoes._UCBioAPI_INPUT_FIR* FIR1,
@@ -471,9 +470,7 @@ namespace UCBioBSP
                 return (UCBioBSPV.UCBioAPI_VerifyMatchEx(handle, FIR1, FIR2, out compativeis));
 
 			compativeis = false;
-			cama.ComparaTemplates(FIR1, FIR2, out compativeis);
-
-			return 0;
+			return cama.ComparaTemplates(FIR1, FIR2, out compativeis);
         }
 
         public static unsafe uint UCBioAPI_Enroll(uint hHandle,
@@ -542,6 +539,7 @@ namespace UCBioBSP
 				//Se o tipo de identificador é o Handle.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
 					ret = cama.getTemplatesData(*piFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
+					if (ret != 0) return ret;
 					break;
 
 				//Se o tipo de identificador é o FIR específico.
@@ -596,10 +594,7 @@ namespace UCBioBSP
 			// transformando a string de 499 bytes numa de 498 em todos os cenarios
 			Array.Copy(t1, 1, templates, 0, 498);
 
-			fixed (byte* xpt = &templates[0])
-			{
-				TB.Data = xpt;
-			}
+			TB.Data = (byte*)fixarDados(templates);
 
 			fixed (VirdiDefinicoes._UCBioAPI_TEMPLATE_BLOCK* xpt1 = &TB)
 			{
@@ -677,14 +672,14 @@ namespace UCBioBSP
 
         public static uint UCBioAPI_ConvertTemplateData(uint handle, ref Byte pTemplateData,
             uint nTemplateDataSize, uint nOneTemplateDataSize, uint nTemplateDataType, uint nConvertType,
-            out Byte ppConvertedData, out nuint ppConvertedDataLen)
+            out IntPtr ppConvertedData, out nuint ppConvertedDataLen)
         {
 			if (gUtilizarVirdi)
                 return (UCBioBSPV.UCBioAPI_ConvertTemplateData(handle, ref pTemplateData,
 				nTemplateDataSize, nOneTemplateDataSize, nTemplateDataType, nConvertType,
 				out ppConvertedData, out ppConvertedDataLen));
 
-			ppConvertedData = 0;
+			ppConvertedData = IntPtr.Zero;
 			ppConvertedDataLen = new uint();
 
 			return 0;
@@ -798,10 +793,7 @@ namespace UCBioBSP
 			ID.Length = Convert.ToUInt32(tmp.Length);
 
             
-			fixed (Byte* xpt = &tmp[0])
-			{
-				ID.Data = xpt;
-			}
+			ID.Data = (byte*)fixarDados(tmp);
 
 			fixed (VirdiDefinicoes._UCBioAPI_IMAGE_DATA* xpt1 = &ID)
 			{
@@ -830,10 +822,10 @@ namespace UCBioBSP
 			return 0;
         }
 
-        public static uint UCBioAPI_FreeData(ref Byte pDarta)
+        public static uint UCBioAPI_FreeData(IntPtr pDarta)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_FreeData(ref pDarta));
+                return (UCBioBSPV.UCBioAPI_FreeData(pDarta));
 			
 			return 0;
         }
@@ -1067,7 +1059,7 @@ namespace UCBioBSP
         public static uint UCBioAPI_RemoveUserFromFastSearchDB(uint handle, uint nUserID)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.RemoveUserFromFastSearchDB(handle, nUserID));
+                return (UCBioBSPV.UCBioAPI_RemoveUserFromFastSearchDB(handle, nUserID));
 
 			// The result of the removal is ignored, and 0 is always returned.
 			cama.removerUsuarios(nUserID);
@@ -1209,18 +1201,18 @@ namespace UCBioBSP
 			return 0;
         }
 
-        public static unsafe uint UCBioAPI_SaveFastSearchDBToFile(uint handle, ref char* szFilepath)
+        public static unsafe uint UCBioAPI_SaveFastSearchDBToFile(uint handle, char* szFilepath)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_SaveFastSearchDBToFile(handle, ref szFilepath));
+                return (UCBioBSPV.UCBioAPI_SaveFastSearchDBToFile(handle, szFilepath));
 			
 			return 0;
         }
 
-        public static unsafe uint UCBioAPI_LoadFastSearchDBToFile(uint handle, ref char* szFilepath)
+        public static unsafe uint UCBioAPI_LoadFastSearchDBToFile(uint handle, char* szFilepath)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_LoadFastSearchDBToFile(handle, ref szFilepath));
+                return (UCBioBSPV.UCBioAPI_LoadFastSearchDBToFile(handle, szFilepath));
 			
 			return 0;
         }

@@ -189,6 +189,7 @@ namespace UCBioBSP.Cama
             }
             catch
             {
+                busyUnlock();
                 return 15;
             }
         }
@@ -209,7 +210,7 @@ namespace UCBioBSP.Cama
                         return 15;
                     }
                 }
-                catch { }
+                catch { busyUnlock(); }
             
             return 0;
         }
@@ -267,9 +268,8 @@ namespace UCBioBSP.Cama
         {
             Bitmap bmp = new Bitmap(section.Width, section.Height);
 
-            Graphics g = Graphics.FromImage(bmp);
-
-            g.DrawImage(source, 0, 0, section, GraphicsUnit.Pixel);
+            using (Graphics g = Graphics.FromImage(bmp))
+                g.DrawImage(source, 0, 0, section, GraphicsUnit.Pixel);
 
             return bmp;
         }
@@ -449,9 +449,8 @@ namespace UCBioBSP.Cama
             //numero de tentativas possiveis
             const int ciclosPossiveis = 4;
 
-            // A timeout of zero or less means 10000. The elapsed-time check multiplies by 1000, so
-            // this value is treated as seconds, while the SDK call receives the same number
-            // unconverted.
+            // A timeout of zero or less means 10000. The value is in milliseconds, both for the
+            // elapsed-time check and for the SDK call.
             if (timeOut <= 0) timeOut = 10000;
             
             busyIsLock();
@@ -503,7 +502,7 @@ namespace UCBioBSP.Cama
                         cont++;
                         aaa++;
                     }
-                    while ((ret == -22 && aaa <= ciclosPossiveis || ret == -10) && (cronometro.ElapsedMilliseconds < timeOut * 1000 || timeOut == 0));
+                    while ((ret == -22 && aaa <= ciclosPossiveis || ret == -10) && (cronometro.ElapsedMilliseconds < timeOut || timeOut == 0));
                 }
                 else
                 {
@@ -672,8 +671,8 @@ namespace UCBioBSP.Cama
 
        /// <summary>
        /// Both inputs are converted to raw 498-byte templates. FULLFIR and TEXTENCODE data skip
-       /// their leading finger-index byte. An empty text FIR leaves the previous contents of
-       /// temp1/temp2 in place. Always returns 0. The SDK's result 0 means the two match.
+       /// their leading finger-index byte. An unknown handle id or an empty text FIR returns 1
+       /// without comparing. Otherwise returns 0, and the SDK's result 0 means the two match.
        /// </summary>
        public unsafe uint ComparaTemplates(VirdiDefinicoes._UCBioAPI_INPUT_FIR* FIR1, VirdiDefinicoes._UCBioAPI_INPUT_FIR* FIR2, out bool compativeis)
         {
@@ -686,6 +685,7 @@ namespace UCBioBSP.Cama
                     // The HANDLE form takes the 498-byte form (the default true), matching what
                     // Match2Template reads.
                     valorRET = getTemplatesData(*FIR1->InputFIR.FIRinBSP, out temp1, out num);
+                    if (valorRET != 0) return valorRET;
                     break;
                 case VirdiDefinicoes.Type.INPUT_FIR_FORM.FULLFIR:
                     IntPtr p3 = (IntPtr)FIR1->InputFIR.FIR;
@@ -706,6 +706,7 @@ namespace UCBioBSP.Cama
                         Array.Resize<byte>(ref temp1, 498);
                         Array.Copy(data4, 1, temp1, 0, 498);
                     }
+                    else return 1;
                     break;
             }
 
@@ -714,6 +715,7 @@ namespace UCBioBSP.Cama
             {
                 case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
                     valorRET = getTemplatesData(*FIR2->InputFIR.FIRinBSP, out temp2, out num);
+                    if (valorRET != 0) return valorRET;
                     break;
                 case VirdiDefinicoes.Type.INPUT_FIR_FORM.FULLFIR:
                     IntPtr p3 = (IntPtr)FIR2->InputFIR.FIR;
@@ -734,6 +736,7 @@ namespace UCBioBSP.Cama
                         Array.Resize<byte>(ref temp2, 498);
                         Array.Copy(data4, 1, temp2, 0, 498);
                     }
+                    else return 1;
                     break;
             }
 

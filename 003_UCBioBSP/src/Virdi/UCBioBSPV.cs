@@ -19,7 +19,7 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_Init(out UInt32 UCBioAPI_HANDLE_PTR);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 UCBioAPI_SetLiveDetectLevel(UInt32 UCBioAPI_HANDLE_PTR);
+        public static extern UInt32 UCBioAPI_SetLiveDetectLevel(UInt32 UCBioAPI_HANDLE_PTR, UInt32 nLevel);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 UCBioAPI_VerifyVirtualKey(UInt32 hHandle, byte[] pKey, UInt16 nAddr, UInt16 nSize);
@@ -190,10 +190,11 @@ namespace UCBioBSP.Virdi
 
         /// <summary>
         /// ref Byte passes the address of a single byte. To send an array, pass ref array[0] so the
-        /// marshaller pins the array and the library sees its first element.
+        /// marshaller pins the array and the library sees its first element. The library writes
+        /// the address of the converted data to ppConvertedData; UCBioAPI_FreeData releases it.
         /// </summary>
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 UCBioAPI_ConvertTemplateData(UInt32 handle, ref Byte pTemplateData, UInt32 nTemplateDataSize, UInt32 nOneTemplateDataSize, UInt32 nTemplateDataType, UInt32 nConvertType, out Byte ppConvertedData, out UIntPtr ppConvertedDataLen);
+        public static extern UInt32 UCBioAPI_ConvertTemplateData(UInt32 handle, ref Byte pTemplateData, UInt32 nTemplateDataSize, UInt32 nOneTemplateDataSize, UInt32 nTemplateDataType, UInt32 nConvertType, out IntPtr ppConvertedData, out UIntPtr ppConvertedDataLen);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static unsafe extern UInt32 UCBioAPI_ImportDataToFIR(UInt32 hHandle, VirdiDefinicoes._UCBioAPI_EXPORT_DATA* pExportData, UInt16 nPurpose, UInt32* phProcessedFIR);
@@ -208,11 +209,10 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_ImageToAuditFIR(UInt32 handle, ref VirdiDefinicoes.ucbioapi_export_audit_data pExportAuditData, out UIntPtr UCBioAPI_ImageToAuditFIR);
 
         /// <summary>
-        /// Like ConvertTemplateData, this takes the buffer by ref Byte, so the address of its first
-        /// byte is what reaches the library.
+        /// Takes the address that ConvertTemplateData wrote to ppConvertedData.
         /// </summary>
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 UCBioAPI_FreeData(ref Byte pDarta);
+        public static extern UInt32 UCBioAPI_FreeData(IntPtr pDarta);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 UCBioAPI_FreeExportData(ref VirdiDefinicoes.ucbioapi_export_data pExportData);
@@ -243,7 +243,7 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_RemoveFpFromFastSearchDB(UInt32 handle, ref VirdiDefinicoes.ucbioapi_fastsearch_fp_info FpInfo);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 RemoveUserFromFastSearchDB(UInt32 handle, UInt32 nUserID);
+        public static extern UInt32 UCBioAPI_RemoveUserFromFastSearchDB(UInt32 handle, UInt32 nUserID);
 
         /// <summary>
         /// nSecuLevel sets how strict identification is, and the match is written to pFpInfo.
@@ -260,11 +260,11 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_ClearFastSearchDB(IntPtr handle);
 
         /// <summary>
-        /// The path is passed by reference to a char pointer. char is 2 bytes in C#, so the string
-        /// it points to is UTF-16, and it must stay fixed during the call.
+        /// The path is passed as a char pointer. char is 2 bytes in C#, so the string it points to
+        /// is UTF-16, and it must stay fixed during the call.
         /// </summary>
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static unsafe extern UInt32 UCBioAPI_SaveFastSearchDBToFile(UInt32 handle, ref char* szFilepath);
+        public static unsafe extern UInt32 UCBioAPI_SaveFastSearchDBToFile(UInt32 handle, char* szFilepath);
 
         /// <summary>
         /// SByte passes one signed byte by reference, so an 8-bit path must be supplied as ref to
@@ -274,7 +274,7 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_LoadFastSearchDBFromFile(UInt32 hHandle, ref SByte szFilepath);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static unsafe extern UInt32 UCBioAPI_LoadFastSearchDBToFile(UInt32 handle, ref char* szFilepath);
+        public static unsafe extern UInt32 UCBioAPI_LoadFastSearchDBToFile(UInt32 handle, char* szFilepath);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 UCBioAPI_GetFpCountFromFastSearchDB(UInt32 handle, out UInt32 pDataCount);

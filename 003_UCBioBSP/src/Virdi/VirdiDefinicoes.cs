@@ -587,8 +587,8 @@ namespace UCBioBSP.Virdi
             public uint WindowStyle;
             public UIntPtr ParentWnd;
             public IntPtr FingerWnd;
-            public uint CaptureCallBackInfo;
-            public uint FinishCallBackInfo;
+            public VirdiDefinicoes.ucbioapi_fastsearch_callback_info_0 CaptureCallBackInfo;
+            public VirdiDefinicoes.ucbioapi_fastsearch_callback_info_0 FinishCallBackInfo;
             public unsafe char* CaptionMsg;
             public unsafe char* CancelMsg;
             public unsafe VirdiDefinicoes.ucbioapi_window_option_2* Option2;
@@ -633,7 +633,7 @@ namespace UCBioBSP.Virdi
         public struct _UCBioAPI_FIR
         {
             public uint Format;
-            public VirdiDefinicoes.Type.FIR_HEADER Header;
+            public VirdiDefinicoes.FIR_HEADER Header;
             public unsafe byte* Data;
         }
 
