@@ -10,7 +10,7 @@ namespace MonitorVirdi
 	{
 		private int _usrid;
 
-		private string _uniqyeid;
+		private string _uniqueid;
 
 		private string _name;
 
@@ -34,11 +34,11 @@ namespace MonitorVirdi
 		{
 			get
 			{
-				return this._uniqyeid;
+				return this._uniqueid;
 			}
 			set
 			{
-				this._uniqyeid = value;
+				this._uniqueid = value;
 			}
 		}
 

@@ -11,9 +11,9 @@ namespace MonitorVirdi
 
         private Socket sck;
         private IPEndPoint endPoint;
-        private static byte[] n;
+        private static byte[] buffer;
         public bool Conectado = false;
-        private static byte[] Buffer { get => n; set => n = value; }
+        private static byte[] Buffer { get => buffer; set => buffer = value; }
 
         public ClientSkt(int porta, string ip)
         {
@@ -57,11 +57,11 @@ namespace MonitorVirdi
                 byte[] rec = new byte[255];
                 // Receive blocks until data arrives and returns 0 once the peer closes, which ends
                 // the loop.
-                int rev = sck.Receive(rec, 0, rec.Length, SocketFlags.None);
-                if (rev == 0) break;
+                int recebidos = sck.Receive(rec, 0, rec.Length, SocketFlags.None);
+                if (recebidos == 0) break;
                 // Trims the buffer to the bytes actually read; 12 bytes received gives length 12,
                 // not 255.
-                Array.Resize(ref rec, rev);
+                Array.Resize(ref rec, recebidos);
             }
         }
 

@@ -59,13 +59,13 @@ namespace MonitorVirdi
 			string result = "E";
 			switch (aOperacao)
 			{
-			case 0:
+			case ACESSO_OPERACAO_AUTOMATICO:
 				result = "I";
 				break;
-			case 1:
+			case ACESSO_OPERACAO_ENTRADA:
 				result = "E";
 				break;
-			case 2:
+			case ACESSO_OPERACAO_SAIDA:
 				result = "S";
 				break;
 			}

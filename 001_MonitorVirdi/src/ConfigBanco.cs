@@ -73,18 +73,18 @@ namespace MonitorVirdi
 			IniFile iniFile = new IniFile(path);
 			// Expected form "host/port:path" or "host:path". For example "srv/3050:C:\db\a.fdb"
 			// gives Server "srv", Port 3050 and DataBase "C:\db\a.fdb".
-			string text = iniFile.IniReadValue("Config_BD", "StringConexao");
+			string stringConexao = iniFile.IniReadValue("Config_BD", "StringConexao");
 			// The first colon splits host from path, so a drive-letter colon stays in the path.
 			// Without any colon, IndexOf gives -1 and Substring throws.
-			int num = text.IndexOf(":");
-			this.Server = text.Substring(0, num);
+			int pos = stringConexao.IndexOf(":");
+			this.Server = stringConexao.Substring(0, pos);
 			if (this.Server.IndexOf("/") >= 0)
 			{
 				// 5123 is passed as the fallback value for the port text.
 				this.Port = Integra.Functions.StrToIntDef(this.Server.Substring(this.Server.IndexOf("/") + 1), 5123);
 				this.Server = this.Server.Substring(0, this.Server.IndexOf("/"));
 			}
-			this.DataBase = text.Substring(num + 1);
+			this.DataBase = stringConexao.Substring(pos + 1);
 			string usuario = iniFile.IniReadValue("Config_BD", "Usuario");
 			string senha = iniFile.IniReadValue("Config_BD", "Senha");
 			this.StringConnection = string.Format("User={3};Password={4};Database={0};DataSource={1};Port={2};Dialect=3;Charset=WIN1252;Role=;Connection lifetime=0;Pooling=true;Connection timeout=5;MinPoolSize=0;MaxPoolSize=1000;Packet Size=8192;ServerType=0", this.DataBase, this.Server, this.Port.ToString(), Integra.Functions.IfThen(usuario == "", "SYSDBA", usuario), Integra.Functions.IfThen(senha == "", "masterkey", senha));

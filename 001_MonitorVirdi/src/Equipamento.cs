@@ -21,7 +21,7 @@ namespace MonitorVirdi
         private ConfigBanco vConfigBanco;
         private FrmMain frm;
         private ConfigGerais vConfigGerais;
-        public bool connectado = false;
+        public bool conectado = false;
         bool debug = false;
         public int numRegColetados = 0;
         string oFolderArquivos = "";
@@ -162,7 +162,6 @@ namespace MonitorVirdi
                     }
                     List<byte[]> templates1 = new List<byte[]>();
                     int seq = 0;
-                    int digsEncontradas = 0;
                     // Splits the flat buffer into one array per template, in file order.
                     for (int r = 1; r <= qtde; r++)
                     {
@@ -609,7 +608,7 @@ namespace MonitorVirdi
         /// </summary>
         public int GravaHistorico(DadosAcesso a, string Origem, ref FbConnection conn)
         {
-            int rs = 0;
+            int numAcesso = 0;
             int tent = 1;
 
             do
@@ -671,7 +670,7 @@ namespace MonitorVirdi
 
                     procInsereHist.ExecuteNonQuery();
 
-                    rs = Functions.StrToIntDef(procInsereHist.Parameters["@OUTNUMACESSO"].Value.ToString(), 0);
+                    numAcesso = Functions.StrToIntDef(procInsereHist.Parameters["@OUTNUMACESSO"].Value.ToString(), 0);
 
                     tent = 3;
 
@@ -679,7 +678,7 @@ namespace MonitorVirdi
                     // records do not.
                     if (Origem == "T")
                     {
-                        Funcoes.InformaMonitor(rs, a.resultado);
+                        Funcoes.InformaMonitor(numAcesso, a.resultado);
                     }
                 }
                 catch (Exception e)
@@ -689,7 +688,7 @@ namespace MonitorVirdi
                 }
             } while (tent <= 2);
 
-            return rs;
+            return numAcesso;
         }
 
         /// <summary>
@@ -921,7 +920,7 @@ namespace MonitorVirdi
         /// idExcluir selects one person, excluirInativos selects inactive people, and otherwise
         /// only changed templates are sent. The CAMA_PROVEU filter applies only to that last case.
         /// </summary>
-        public void Envia_Remove_DigitaisProveu2(int idExcluir, bool excluirInativos)
+        public void Envia_Remove_DigitaisProveu(int idExcluir, bool excluirInativos)
         {
             FbConnection conn = Funcoes.NewFBConnection(vConfigBanco.StringConnection, frm);
             try
@@ -979,7 +978,7 @@ namespace MonitorVirdi
                                 if (ret != 0)
                                 {
                                     string Msg = "";
-                                    if (ret == 135) Msg = "Modo de degerenciamento desativado. ";
+                                    if (ret == RetornoFuncoes.ERRO_MODO_GB_NAO_ATIVADO) Msg = "Modo de degerenciamento desativado. ";
                                     frm.ServidorEstacoes.SendMessageToAllClients("11;Erro ao excluir digital do crachá " + crachaNum + " " + Msg + " Erro: " + ret);
                                 }
                                 else
@@ -1003,7 +1002,7 @@ namespace MonitorVirdi
                                         if (ret != 0)
                                         {
                                             string Msg = "";
-                                            if (ret == 135) Msg = "Modo de degerenciamento desativado. ";
+                                            if (ret == RetornoFuncoes.ERRO_MODO_GB_NAO_ATIVADO) Msg = "Modo de degerenciamento desativado. ";
                                             frm.ServidorEstacoes.SendMessageToAllClients("11;Erro ao enviar digitais do crachá " + crachaNum + " " + Msg + " Erro: " + ret);
                                         }
                                         else

@@ -164,11 +164,11 @@ namespace MonitorVirdi
                 else if (cod == Constantes.skt_ADD_DIGITAL)
                     AddDigitalRRD(new List<int> { Functions.StrToIntDef(c[1], 0) });
                 else if (cod == Constantes.skt_REMOVE_DIGITAL)
-                    Terminal(c[1])?.Envia_Remove_DigitaisProveu2(Functions.StrToIntDef(c[2], 0), false);
+                    Terminal(c[1])?.Envia_Remove_DigitaisProveu(Functions.StrToIntDef(c[2], 0), false);
                 else if (cod == Constantes.skt_ENVIA_DIGITAIS)
-                    Terminal(c[1])?.Envia_Remove_DigitaisProveu2(0, false);
+                    Terminal(c[1])?.Envia_Remove_DigitaisProveu(0, false);
                 else if (cod == Constantes.skt_REMOVE_DIGITAL_INATIVOS)
-                    Terminal(c[1])?.Envia_Remove_DigitaisProveu2(0, true);
+                    Terminal(c[1])?.Envia_Remove_DigitaisProveu(0, true);
                 else if (cod == Constantes.skt_RECEBE_DIGITAIS)
                     Terminal(c[1])?.ImportaDigitaisBin(c[2]);
                 else if (cod == Constantes.skt_REMOVE_FIR)

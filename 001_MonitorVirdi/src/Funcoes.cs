@@ -95,12 +95,12 @@ namespace MonitorVirdi
 		{
 			try
 			{
-				IntPtr intPtr = Funcoes.FindWindow("TfrmPrincipalControlador", null);
+				IntPtr hWnd = Funcoes.FindWindow("TfrmPrincipalControlador", null);
 				// A zero handle means the window is not open. The message is then dropped, and any
 				// exception is swallowed, so callers never see a failure.
-				if ((int)intPtr > 0)
+				if ((int)hWnd > 0)
 				{
-					Funcoes.PostMessage(intPtr, (uint)Msg, (IntPtr)wParam, (IntPtr)lParam);
+					Funcoes.PostMessage(hWnd, (uint)Msg, (IntPtr)wParam, (IntPtr)lParam);
 				}
 			}
 			catch
@@ -123,41 +123,41 @@ namespace MonitorVirdi
 		{
 			switch (codigoErro)
 			{
-			case 25:
+			case RetornoFuncoes.ERRO_CONECTAR_EQUIPAMENTO:
 				return "Erro ao conectar no Equipamento.";
-			case 24:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOCALIZADO:
 				return "Equipamento não localizado.";
-			case 32:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_CONECTADO:
 				return "Equipamento já conectado.";
-			case 34:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_OCUPADO:
 				return "Equipamento ocupado.";
-			case 33:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_COMANDOINVALIDO:
 				return "Comando enviado esta inválido.";
-			case 37:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_LAYOUTNAOSUPORTADO:
 				return "Layout do equipamento não suportado pela DLL.";
-			case 38:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_VERSAOINCOMPATIVEL:
 				return "Versão do equipamento incopatível com a DLL.";
-			case 3:
+			case RetornoFuncoes.TIMEOUT:
 				return "Estou o tempo limite de espera do resposta da operação.";
-			case 2:
+			case RetornoFuncoes.ERRO:
 				return "Ocorreu um erro ao tentar realizar a operação desejada.";
-			case 36:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOCONECTADO:
 				return "O equipamento não esta conectado.";
-			case 35:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOGADO:
 				return "Não foi efetuado o logon no equipamento.";
-			case 64:
+			case RetornoFuncoes.ERRO_DATAHORA_INVALIDA:
 				return "Data e hora informada esta inválida.";
-			case 128:
+			case RetornoFuncoes.ERRO_GB_EMEXECUAO:
 				return "O Gerenciador biométrico já esta em execução.";
-			case 1:
+			case RetornoFuncoes.ERRO_DLL_NAO_INICIALIZADA:
 				return "A DLL não foi inicializada.";
-			case 4:
+			case RetornoFuncoes.ERRO_INICIALIZADA:
 				return "Erro ao inicializar a DLL.";
-			case 18:
+			case RetornoFuncoes.ERRO_INICIAR_LOG:
 				return "Erro ao inicializar o LOG.";
-			case 48:
+			case RetornoFuncoes.ERRO_EQUIPAMENTO_DUPLICADO:
 				return "ERRO!!! Existe mais de um equipamento com o mesmo número na rede.";
-			case 133:
+			case RetornoFuncoes.ERRO_GB_SEMLEITOR:
 				return "ERRO!!! Não existe leitor biométrico ativo configurado no  equipamento.";
 			default:
 				return "Ocorreu um erro na operação desejada.";

@@ -123,7 +123,7 @@ namespace MonitorVirdi
             {
                 // The ENROLL purpose is used here, while verify and identify build their FIRs with
                 // VERIFY and IDENTIFY.
-                UInt32 rtn = exportFIR.TemplateToFIR(template, UCBioAPI.Type.TEMPLATE_TYPE.JEPG2000FILE_400, UCBioAPI.Type.FIR_PURPOSE.ENROLL, out m_hEnrolledFIR);
+                exportFIR.TemplateToFIR(template, UCBioAPI.Type.TEMPLATE_TYPE.JEPG2000FILE_400, UCBioAPI.Type.FIR_PURPOSE.ENROLL, out m_hEnrolledFIR);
 
                 UCBioAPI.Type.FIR_TEXTENCODE textFIR = null;
                 m_UCBioAPI.GetTextFIRFromHandle(m_hEnrolledFIR, out textFIR, true);
@@ -139,7 +139,7 @@ namespace MonitorVirdi
 
         //Carrega a lista de colaborados na memoria para o metodo identify
         //que permite comparar uma digital com toda lista de templates no banco
-        public int InicializaRRD(bool loadTempletesDB)
+        public int InicializaRRD(bool loadTemplatesDB)
         {
             UInt32 ret = this.fastSearch.InitEngine();
             // A nonzero SDK code is returned as is, so callers can tell it apart from the 1 used
@@ -157,7 +157,7 @@ namespace MonitorVirdi
             // the engine stays running and marked as initialized.
             inicializado = true;
 
-            if (loadTempletesDB == true)
+            if (loadTemplatesDB == true)
             {
                 //Carrega Templados do banco para a memória
                 if(LoadBDTemplatesToListSearch() != 0)
@@ -223,15 +223,15 @@ namespace MonitorVirdi
                     {
                         textFIR.IsWideChar = true;
                         textFIR.TextFIR = Reader[colDigital].ToString();
-                        int codido = Integra.Functions.StrToIntDef(Reader["CODIGO"].ToString(), 0);
+                        int codigo = Integra.Functions.StrToIntDef(Reader["CODIGO"].ToString(), 0);
                         // Rows whose CODIGO is not a positive number, or whose stored FIR is
                         // blank, are skipped without a log entry.
-                        if ((codido > 0) && (textFIR.TextFIR.Trim() != ""))
+                        if ((codigo > 0) && (textFIR.TextFIR.Trim() != ""))
                         {
                             // The engine key is DIGITAIS.CODIGO, not the pedestrian code.
                             // Identify_1_N returns this key, and RetornaNumCartao and RemoveFromDB
                             // look it up by the same value.
-                            UInt32 ret = fastSearch.AddFIR(textFIR, (uint)codido, out outputInfo);
+                            UInt32 ret = fastSearch.AddFIR(textFIR, (uint)codigo, out outputInfo);
                             // A failed AddFIR is logged and the load goes on, so the method still
                             // returns 0 when some fingers were not added.
                             if (ret != 0)
@@ -241,7 +241,7 @@ namespace MonitorVirdi
                             else
                             {
                                 if (frm.Debug)
-                                    frm.AddLog("Digital carregada " + codido.ToString());                                
+                                    frm.AddLog("Digital carregada " + codigo.ToString());                                
                             }
                             
                         }
@@ -316,15 +316,15 @@ namespace MonitorVirdi
             FbDataReader Reader = null;
             try
             {
-                string strFltro = "";
+                string strFiltro = "";
                 string colDigital = "DIGITAL_VIRDI";
                 // The badge is left-padded with '0' to 16 characters and single quotes are doubled
                 // before it goes into the SQL.
-                strFltro = " AND P.CRACHA = '" + (Integra.Functions.LPad(crachaCatraca, 16, '0') ?? "").Replace("'", "''") + "'";
+                strFiltro = " AND P.CRACHA = '" + (Integra.Functions.LPad(crachaCatraca, 16, '0') ?? "").Replace("'", "''") + "'";
 
                 string sql = "SELECT D.CODIGO, D.CODPEDESTRE, D." + colDigital + ", D.CODDEDO FROM DIGITAIS D " +
                     "INNER JOIN PEDESTRES P ON D.CODPEDESTRE = P.CODIGO WHERE D." + colDigital + " IS NOT NULL " +
-                    "AND COALESCE(P.ATIVO, 'S') = 'S'" + strFltro + " ORDER BY D.CODPEDESTRE, D.CODDEDO";                
+                    "AND COALESCE(P.ATIVO, 'S') = 'S'" + strFiltro + " ORDER BY D.CODPEDESTRE, D.CODDEDO";                
 
                 Reader = Integra.Functions.ExecuteQuery(conn, sql, false);
 
@@ -392,7 +392,6 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
 {
     try
     {
-        UCBioAPI.Type.FIR_PAYLOAD payload = new UCBioAPI.Type.FIR_PAYLOAD();
         cracha = "";
 
         // InicializaRRD must have started the engine first. Before that, every lookup returns 0.
@@ -405,8 +404,6 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
         {
             
             UInt32 rtn;
-            UCBioAPI.Type.WINDOW_OPTION window = new UCBioAPI.Type.WINDOW_OPTION();
-            window.WindowStyle = (uint)(UCBioAPI.Type.WINDOW_STYLE.INVISIBLE);
             UCBioAPI.FastSearch.FP_INFO outputInfo = new UCBioAPI.FastSearch.FP_INFO();
 
         
@@ -504,7 +501,7 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
             {
               // The SDK return code is ignored and exceptions are swallowed, so a failed removal
               // goes unreported.
-              UInt32 rtn = this.fastSearch.RemoveUser(v);                
+              this.fastSearch.RemoveUser(v);                
             }
             catch
             {
