@@ -38,11 +38,11 @@ namespace AutenticadorCama
             {
                 //Carrega o arquivo 
                 IniFile ArquivoIni = new IniFile(arqIni);
-                string sTemp = ArquivoIni.IniReadValue("Config_BD", "StringConexao");
+                string stringConexao = ArquivoIni.IniReadValue("Config_BD", "StringConexao");
                 // The value is read as "server[/port]:database". With no colon, pos is -1 and
                 // Substring throws, so the ini entry must contain one.
-                int pos = sTemp.IndexOf(":");
-                this.Server = sTemp.Substring(0, pos);
+                int pos = stringConexao.IndexOf(":");
+                this.Server = stringConexao.Substring(0, pos);
 
                 if (Server.IndexOf("/") >= 0)
                 {
@@ -51,7 +51,7 @@ namespace AutenticadorCama
                 }
                 // Everything after the first colon is the database path, so a drive letter's colon
                 // stays in it.
-                this.DataBase = sTemp.Substring(pos + 1); ;
+                this.DataBase = stringConexao.Substring(pos + 1);
                 usuario = ArquivoIni.IniReadValue("Config_BD", "Usuario");
                 senha = ArquivoIni.IniReadValue("Config_BD", "Senha");
             }

@@ -80,14 +80,13 @@ namespace AutenticadorCama
             try
             {
                 uint nTimeout = 10;
-                uint ret = 0;
                 uint cap;
                 ConfigBanco config = new ConfigBanco();
 
                 //Inicializo Dispositivo
                 cap = SFEP_Initialize();
-                // The reader calls report success as 0, the value held in ret.
-                if (cap != ret)
+                // The reader calls report success as 0.
+                if (cap != 0)
                 {
                     Functions.InformaErro("Erro ao inicializar dispositivo: " + cap.ToString());
                     return;
@@ -95,7 +94,7 @@ namespace AutenticadorCama
 
                 //Defino handle da imagem
                 cap = SFEP_SetConfig(panel1.Handle);
-                if (cap != ret)
+                if (cap != 0)
                 {
                     Functions.InformaErro("Erro ao configurar imagem: " + cap.ToString());
                     SFEP_Uninitialize();
@@ -104,7 +103,7 @@ namespace AutenticadorCama
                 AddLog("Coloque o dedo no leitor", false);
                 //leio template
                 cap = SFEP_CaptureFingerImage(nTimeout);
-                if (cap != ret)
+                if (cap != 0)
                 {
                     Functions.InformaErro("Erro ao capturar imagem: " + cap.ToString());
                     SFEP_Uninitialize();
@@ -114,7 +113,7 @@ namespace AutenticadorCama
                 // The marshaller fills abData with exactly 498 bytes, matching SizeConst, so the
                 // copy below always has enough source data.
                 cap = SFEP_CreateTemplate(ref tUserFPData);
-                if (cap != ret)
+                if (cap != 0)
                 {
                     Functions.InformaErro("Erro ao criar template: " + cap.ToString());
                     SFEP_Uninitialize();
@@ -129,8 +128,8 @@ namespace AutenticadorCama
                 //Autentica no Banco
                 ReconhecimentoRemoto _rec;
                 _rec = new ReconhecimentoRemoto(this, config.StringConnection, "CAMA");
-                int ret2 = _rec.InicializaRRD(true);
-                if (ret2 != 0)
+                int ret = _rec.InicializaRRD(true);
+                if (ret != 0)
                 {
                     AddLog("Erro ao inicializar RRD.");
                 }

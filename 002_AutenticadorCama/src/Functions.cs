@@ -79,7 +79,7 @@ namespace Integra
         {
             bool error = false;
             DateTime result;
-            string horaStr = textFieldContents.ToString().Trim().Replace(":", "");
+            string horaStr = textFieldContents.Trim().Replace(":", "");
             if (horaStr.Length <= 4)
             {
                 // Left-pad with zeros so the first two digits are hours and the last two minutes,
@@ -109,13 +109,13 @@ namespace Integra
                         return result;
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
-                    result = new DateTime(1988, 8, 1, 0, 0, 0, 0); ;
+                    result = new DateTime(1988, 8, 1, 0, 0, 0, 0);
                     return result;
                 }
             }
-            result = new DateTime(1988, 8, 1, 0, 0, 0, 0); ;
+            result = new DateTime(1988, 8, 1, 0, 0, 0, 0);
             return result;
 
         }

@@ -160,7 +160,7 @@ namespace Integra
             }
         }
 
-        public static DateTime? StrToIntDef(string s, DateTime? @default)
+        public static DateTime? StrToDateDef(string s, DateTime? @default)
         {
             if (System.DateTime.TryParse(s, out DateTime n))
             {
@@ -190,8 +190,7 @@ namespace Integra
         public static Bitmap ByteToImage(byte[] blob)
         {
             MemoryStream mStream = new MemoryStream();
-            byte[] pData = blob;
-            mStream.Write(pData, 0, Convert.ToInt32(pData.Length));
+            mStream.Write(blob, 0, blob.Length);
             Bitmap bm;
             // The bitmap read from the stream needs it for its whole life, so a copy that does
             // not is returned and the stream can be disposed.
@@ -243,7 +242,7 @@ namespace Integra
         /// the caller discards it. The generator name is placed straight into the SQL text. Returns
         /// 0 when no row comes back.
         /// </summary>
-        public static int IncrementaFromGenarator(ref FbConnection con, string gen_name)
+        public static int IncrementaFromGenerator(ref FbConnection con, string gen_name)
         {
             // readFirst is true, so the reader is already on its single row when it returns.
             FbDataReader reader = ExecuteQuery(ref con, "SELECT GEN_ID(" + gen_name + ",1) FROM RDB$DATABASE", true);
@@ -1001,8 +1000,7 @@ namespace Integra
                 System.Net.IPHostEntry ip = System.Net.Dns.GetHostEntry(h);
                 if (ip.AddressList.Length > 0)
                 {
-                    IPAddress ip2 = ip.AddressList[0];
-                    return ip2.ToString(); // pega o primeiro ip encontrado na lista
+                    return ip.AddressList[0].ToString(); // pega o primeiro ip encontrado na lista
                 }
             }
             catch
@@ -1074,7 +1072,7 @@ namespace Ini
             // Values longer than 254 characters come back cut short. A missing section or key
             // returns an empty string.
             var temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
             return temp.ToString();
 
         }

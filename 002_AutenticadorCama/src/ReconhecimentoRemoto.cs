@@ -95,7 +95,7 @@ namespace AutenticadorCama
                         System.IO.File.WriteAllText(fileToWrite, texto + Environment.NewLine, System.Text.UTF8Encoding.UTF8);
                         ok = true;
                     }
-                    catch (Exception ex)
+                    catch
                     {
                       
                     }
@@ -145,7 +145,7 @@ namespace AutenticadorCama
         {
             try
             {
-                uint ret = exportFIR.TemplateToFIR(template, UCBioAPI.Type.TEMPLATE_TYPE.TYPE_ISO, UCBioAPI.Type.FIR_PURPOSE.ENROLL, out m_hEnrolledFIR);
+                exportFIR.TemplateToFIR(template, UCBioAPI.Type.TEMPLATE_TYPE.TYPE_ISO, UCBioAPI.Type.FIR_PURPOSE.ENROLL, out m_hEnrolledFIR);
                 UCBioAPI.Type.FIR_TEXTENCODE textFIR; //define object
                 m_UCBioAPI.GetTextFIRFromHandle(m_hEnrolledFIR, out textFIR, true);
                 return textFIR.TextFIR;
@@ -159,9 +159,9 @@ namespace AutenticadorCama
         /// <summary>
         /// Abre o leitor se estiver offline
         /// </summary>
-        /// <param name="loadTempletesDB"></param>
+        /// <param name="loadTemplatesDB"></param>
         /// <returns></returns>
-        public int InicializaRRD(bool loadTempletesDB)
+        public int InicializaRRD(bool loadTemplatesDB)
         {
             uint ret = fastSearch.InitEngine();   //Init  
             if (ret != 0)
@@ -177,7 +177,7 @@ namespace AutenticadorCama
             // depend on it.
             inicializado = true;
 
-            if (loadTempletesDB)
+            if (loadTemplatesDB)
             {
                 if (this.LoadBDTemplatesToListSearch(0) != 0)
                 {
@@ -268,10 +268,10 @@ namespace AutenticadorCama
             try
             {
                 string cWhere="";
-                string nometabela = "CAMA_PROVEU";
+                string colDigital = "CAMA_PROVEU";
                 cWhere =" AND D.CODPEDESTRE = "+codPedestre.ToString();
                 // COALESCE treats a null ATIVO as active.
-                string query = "SELECT D.CODIGO, D.CODPEDESTRE, D."+nometabela+", D.CODDEDO FROM DIGITAIS D INNER JOIN PEDESTRES P ON D.CODPEDESTRE = P.CODIGO WHERE D."+nometabela+" IS NOT NULL AND COALESCE(P.ATIVO, 'S') = 'S'"+cWhere+" ORDER BY D.CODPEDESTRE, D.CODDEDO";
+                string query = "SELECT D.CODIGO, D.CODPEDESTRE, D."+colDigital+", D.CODDEDO FROM DIGITAIS D INNER JOIN PEDESTRES P ON D.CODPEDESTRE = P.CODIGO WHERE D."+colDigital+" IS NOT NULL AND COALESCE(P.ATIVO, 'S') = 'S'"+cWhere+" ORDER BY D.CODPEDESTRE, D.CODDEDO";
 
                 reader = Functions.ExecuteQuery(ref conn, query,false);
                 if (reader != null)
@@ -279,7 +279,7 @@ namespace AutenticadorCama
 
                     while (reader.Read() && bRetVal == false)
                     {
-                        String Template_data = reader[nometabela].ToString();
+                        String Template_data = reader[colDigital].ToString();
 
                         UCBioAPI.Type.FIR_TEXTENCODE parsedData = new UCBioAPI.Type.FIR_TEXTENCODE();
                         parsedData.IsWideChar = true;
@@ -339,7 +339,6 @@ namespace AutenticadorCama
         {
             try
             {
-                UCBioAPI.Type.FIR_PAYLOAD payload;
                 uint ret;
                 cracha = "";
                 if (inicializado == false)
@@ -356,15 +355,10 @@ namespace AutenticadorCama
                         throw new System.AccessViolationException();
                     }
 
-                    UCBioAPI.Type.WINDOW_OPTION Option = new UCBioAPI.Type.WINDOW_OPTION();
-                    Option.WindowStyle = 1u;
-
                     UCBioAPI.FastSearch.FP_INFO fpinfo = new UCBioAPI.FastSearch.FP_INFO();
                     // Passes a copy so the caller's buffer is never handed to the SDK.
                     byte[] capfir = new byte[template.Length];
                     template.CopyTo(capfir, 0);
-
-                    payload = new UCBioAPI.Type.FIR_PAYLOAD();
 
                     ret = exportFIR.TemplateToFIR(capfir, UCBioAPI.Type.TEMPLATE_TYPE.TYPE_ISO, UCBioAPI.Type.FIR_PURPOSE.IDENTIFY, out m_hEnrolledFIR);
                     if (ret != 0)
@@ -435,7 +429,7 @@ namespace AutenticadorCama
                 try
                 {
                     {
-                        var ret = fastSearch.RemoveUser(v);
+                        fastSearch.RemoveUser(v);
                     }
                 }
                 catch

@@ -73,13 +73,6 @@ namespace UNIONCOMM.SDK.UCBioBSP
                 public uint TemplateFormat;
             }
 
-            public class WINDOW_OPTION
-            {
-                public uint WindowStyle;
-            }
-
-            public enum WINDOW_STYLE : uint { INVISIBLE = 1 }
-
             public enum TEMPLATE_FORMAT : uint { SG400 = 3 }
 
             public enum TEMPLATE_TYPE : uint { JEPG2000FILE_400 = 400, TYPE_ISO = 500 }
