@@ -494,9 +494,9 @@ namespace UCBioBSP
 				return 0;
 			}
 
-			// 0x301 is returned when the enrollment dialog is closed without OK. On success the
-			// handle comes from the dialog, and the other out values are left untouched.
-			return 0x301u;
+			// USER_CANCEL is returned when the enrollment dialog is closed without OK. On success
+			// the handle comes from the dialog, and the other out values are left untouched.
+			return VirdiDefinicoes.Error.USER_CANCEL;
         }
 
         public static uint UCBioAPI_Verify(uint handle,
@@ -765,12 +765,13 @@ namespace UCBioBSP
 
 				//Se o tipo de identificador é o FIR específico.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.FULLFIR:
-					// Audit images can only be rebuilt from a handle. Full and text FIRs return 3.
-					return 3;
+					// Audit images can only be rebuilt from a handle. Full and text FIRs return
+					// INVALID_TYPE.
+					return VirdiDefinicoes.Error.INVALID_TYPE;
 
 				//Se o tipo de identificador é FIR Texto.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.TEXTENCODE:
-					return 3;
+					return VirdiDefinicoes.Error.INVALID_TYPE;
 			}
 
             // The clone to 8-bit indexed keeps the size. The bytes sent out are computed from
@@ -822,10 +823,10 @@ namespace UCBioBSP
 			return 0;
         }
 
-        public static uint UCBioAPI_FreeData(IntPtr pDarta)
+        public static uint UCBioAPI_FreeData(IntPtr pData)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_FreeData(pDarta));
+                return (UCBioBSPV.UCBioAPI_FreeData(pData));
 			
 			return 0;
         }
@@ -869,7 +870,7 @@ namespace UCBioBSP
 				// Every SFEP engine call is wrapped in busyIsLock/busyUnlock, so that it does not
 				// overlap other reader work. Starting the engine empties its database.
 				CamaBio.busyIsLock();
-				int status = ASO15_DEF.SFEP_RemoveAll();
+				ASO15_DEF.SFEP_RemoveAll();
 				CamaBio.busyUnlock();
 			}
 
@@ -981,8 +982,8 @@ namespace UCBioBSP
 
 			SampleInfo = new VirdiDefinicoes.SAMPLE_INFO();
 
-			byte[] numer = new Byte[10];
-			int s = 0;
+			byte[] dedos = new Byte[10];
+			int amostras = 0;
 
 			//cada template
 			for (int tem = 0; tem < nsamples; tem++)
@@ -1017,31 +1018,31 @@ namespace UCBioBSP
 				}else
 				{
 					SampleInfo.ID = userId;
-					// numer has 10 slots, one per finger, in the order RT..LL used below. Finger
+					// dedos has 10 slots, one per finger, in the order RT..LL used below. Finger
 					// ID n marks slot n-1.
-					numer[_fingerID-1] = 1;
-					s++;
+					dedos[_fingerID-1] = 1;
+					amostras++;
 				}
 			}
 
-			// 0x11 is returned when no sample was enrolled, including when the buffer held fewer
-			// than 499 bytes. Otherwise status keeps the last non-zero code, even if other samples
-			// did succeed.
-			if (s == 0)
-				status = 0x11;
+			// INVALID_TEMPLATE is returned when no sample was enrolled, including when the buffer
+			// held fewer than 499 bytes. Otherwise status keeps the last non-zero code, even if
+			// other samples did succeed.
+			if (amostras == 0)
+				status = VirdiDefinicoes.Error.INVALID_TEMPLATE;
 					
 
 			SampleInfo.SampleCount.Unknown = 0;
-			SampleInfo.SampleCount.RT = numer[0];
-			SampleInfo.SampleCount.RI = numer[1];
-			SampleInfo.SampleCount.RM = numer[2];
-			SampleInfo.SampleCount.RR = numer[3];
-			SampleInfo.SampleCount.RL = numer[4];
-			SampleInfo.SampleCount.LT = numer[5];
-			SampleInfo.SampleCount.LI = numer[6];	
-			SampleInfo.SampleCount.LM = numer[7];	
-			SampleInfo.SampleCount.LR = numer[8];
-			SampleInfo.SampleCount.LL = numer[9];
+			SampleInfo.SampleCount.RT = dedos[0];
+			SampleInfo.SampleCount.RI = dedos[1];
+			SampleInfo.SampleCount.RM = dedos[2];
+			SampleInfo.SampleCount.RR = dedos[3];
+			SampleInfo.SampleCount.RL = dedos[4];
+			SampleInfo.SampleCount.LT = dedos[5];
+			SampleInfo.SampleCount.LI = dedos[6];	
+			SampleInfo.SampleCount.LM = dedos[7];	
+			SampleInfo.SampleCount.LR = dedos[8];
+			SampleInfo.SampleCount.LL = dedos[9];
 			
 			return status;
         }
@@ -1079,8 +1080,8 @@ namespace UCBioBSP
 
 			pFpInfo = new VirdiDefinicoes.FastSearch.FP_INFO();
 			pFpInfo.FingerID = 0;
-			// 0x7FFFFFFF is the ID left in place when nothing is identified.
-			pFpInfo.ID = 0x7FFFFFFF;
+			// VALOR_INVALIDO is the ID left in place when nothing is identified.
+			pFpInfo.ID = CamaBio.VALOR_INVALIDO;
 			pFpInfo.SampleNumber = 0;
 
 			// Fixed security level passed to SFEP_Identify. nSecuLevel is not used on this path.
@@ -1097,7 +1098,7 @@ namespace UCBioBSP
 			{
 				//Se o tipo de identificador é o Handle.
 				case VirdiDefinicoes.Type.INPUT_FIR_FORM.HANDLE:
-					uint saltoDig = cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
+					cama.getTemplatesData(*pInputFIR->InputFIR.FIRinBSP, out templates, out numTemplateRetornados, false);
 
 					break;
 
@@ -1130,12 +1131,8 @@ namespace UCBioBSP
 
 			Byte[] t = templates;
 
-			// ini is computed but never read. The loop below walks the buffer in whole 499-byte
-			// steps, starting after each record's control byte.
-			int ini = templates.Length % 499;
-
-			templates = t;
-
+			// The loop below walks the buffer in whole 499-byte steps, starting after each
+			// record's control byte.
 			// tem points at the first template byte of each record, so t[tem-1] is that record's
 			// finger index. The loop stops at the first sample the engine identifies.
 			for (int tem = 1; tem < t.Length; tem += 499)  // constante 1 salta a posição de controle
@@ -1154,7 +1151,7 @@ namespace UCBioBSP
 				//intervenção na qualidade do template de Identificação. se a qualidade for abaixo do mínimo configurado ele nem enviará para a bio
 				if (cama.calculaQualidade(templates) < gMinQualidadeBioRRD)
 				{
-					return 0xF;
+					return VirdiDefinicoes.Error.VALIDITY_FAIL;
 				}
 
 				CamaBio.busyIsLock();
@@ -1163,14 +1160,14 @@ namespace UCBioBSP
 					_FalsoSec);
 
 				CamaBio.busyUnlock();
-                // An engine result of -17 is reported as 0x405. Any other failure is reported as
-                // 4. Only the result of the last sample tried is kept.
+                // An engine result of -17 is reported as FASTSEARCH_IDENTIFY_FAIL. Any other failure
+                // is reported as FUNCTION_FAIL. Only the result of the last sample tried is kept.
                 if (ret == -17)
 				{
-					status = 0x405;
+					status = VirdiDefinicoes.Error.FASTSEARCH_IDENTIFY_FAIL;
 				}else if (ret != 0)
 				{
-					status = 4;
+					status = VirdiDefinicoes.Error.FUNCTION_FAIL;
 				}else
 				{
 					// The engine's one-based finger ID is turned back into the zero-based form.
@@ -1195,7 +1192,7 @@ namespace UCBioBSP
 			if (cama.Iniciada)
 				CamaBio.busyIsLock();
 
-			int status = ASO15_DEF.SFEP_RemoveAll();
+			ASO15_DEF.SFEP_RemoveAll();
 			CamaBio.busyUnlock();
 
 			return 0;
@@ -1237,11 +1234,11 @@ namespace UCBioBSP
 			return 0;
         }
 
-        public static uint UCBioAPI_GetFpInfoFromFastSearchDB(uint handle, uint nDataInde,
+        public static uint UCBioAPI_GetFpInfoFromFastSearchDB(uint handle, uint nDataIndex,
             ref VirdiDefinicoes.ucbioapi_fastsearch_fp_info FpInfo)
         {
 			if (gUtilizarVirdi)
-                return (UCBioBSPV.UCBioAPI_GetFpInfoFromFastSearchDB(handle, nDataInde, ref FpInfo));
+                return (UCBioBSPV.UCBioAPI_GetFpInfoFromFastSearchDB(handle, nDataIndex, ref FpInfo));
 			
 			return 0;
         }

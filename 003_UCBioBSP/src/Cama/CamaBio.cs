@@ -13,10 +13,10 @@ namespace UCBioBSP.Cama
     public class CamaBio
     {
 
-        public const int TAM_BUFER_CIRCULA_AND_ID_TEMP = 100;
+        public const int TAM_BUFFER_CIRCULAR_AND_ID_TEMP = 100;
         public const uint VALOR_INVALIDO = 0x7fffffff;
         public uint posicaoTemplate = 0;
-        Templates[] bufferDigital = new Templates[TAM_BUFER_CIRCULA_AND_ID_TEMP];
+        Templates[] bufferDigital = new Templates[TAM_BUFFER_CIRCULAR_AND_ID_TEMP];
         Templates templateTemporario = new Templates();
         string nomeArquivoTemporario = Path.GetTempFileName();
 
@@ -83,18 +83,18 @@ namespace UCBioBSP.Cama
         /// </summary>
         public bool verificaSeIniciada()
         {
-            int qtd = 0;
+            int ret = 0;
             if (!iniciada) return false;
             busyIsLock();
-            qtd = ASO15_DEF.SFEP_Initialize();
+            ret = ASO15_DEF.SFEP_Initialize();
             busyUnlock();
-            if (qtd == -8)
+            if (ret == -8)
             {
                 return true;
             }
             else
             {
-                if (qtd == 0)
+                if (ret == 0)
                 {
                     busyIsLock();
                     ASO15_DEF.SFEP_Uninitialize();
@@ -122,9 +122,9 @@ namespace UCBioBSP.Cama
                     getTemplatesData(idTemplate, out temp1b, out qtd,true);
                     getTemplatesData(idsTemplates[i], out temp2b, out qtd,true);
                     busyIsLock();
-                    int quantTemp = ASO15_DEF.SFEP_Match2Template(ref temp1b[0], ref temp2b[0], securityLevel);
+                    int resultado = ASO15_DEF.SFEP_Match2Template(ref temp1b[0], ref temp2b[0], securityLevel);
                     busyUnlock();
-                    if (quantTemp == 0) return false;
+                    if (resultado == 0) return false;
           
                 }
             }
@@ -364,7 +364,7 @@ namespace UCBioBSP.Cama
             bufferDigital[posicaoTemplate].numDedo = -1;
             posicaoTemp = posicaoTemplate;
             posicaoTemplate++;
-            if (!(posicaoTemplate < TAM_BUFER_CIRCULA_AND_ID_TEMP))
+            if (!(posicaoTemplate < TAM_BUFFER_CIRCULAR_AND_ID_TEMP))
                 posicaoTemplate = 0;
             return true;
         }
@@ -391,7 +391,7 @@ namespace UCBioBSP.Cama
             templateTemporario.Imagem = imagem;
             // 100 is one past the last buffer index, so getTemplatesData and getImagem route this
             // id to the single temporary template. Each capture replaces it.
-            posicaoTemp = 100;
+            posicaoTemp = TAM_BUFFER_CIRCULAR_AND_ID_TEMP;
             return true;
         }
 
@@ -416,10 +416,10 @@ namespace UCBioBSP.Cama
             {
                 // Each capture reuses the temporary slot 100, so it must be read before the next
                 // iteration.
-                valorRetorno = (uint)capturaTemplate(timeOut, handle, out varTemplateUnico,out qualidade);
+                valorRetorno = capturaTemplate(timeOut, handle, out varTemplateUnico,out qualidade);
                 if (valorRetorno != 0)
                 {
-                    return valorRetorno; ;
+                    return valorRetorno;
                 }
 
                 int dummy;
@@ -478,7 +478,7 @@ namespace UCBioBSP.Cama
             ASO15_DEF.SFEP_CaptureFingerImage(Convert.ToUInt32(timeOut));
             busyUnlock();
 
-            int aaa;
+            int leituras;
 
             // The outer loop repeats while quality is below gMinQualidadeBioCad. cont grows with
             // every inner retry, so after about four sensor reads overall the last template is
@@ -489,7 +489,7 @@ namespace UCBioBSP.Cama
                 // waiting out the timeout.
                 if (haDedoLeitor())
                 {
-                    aaa = 0;
+                    leituras = 0;
                     do
                     {
                         busyIsLock();
@@ -500,21 +500,21 @@ namespace UCBioBSP.Cama
 
                         if (ret != 0) Thread.Sleep(50);
                         cont++;
-                        aaa++;
+                        leituras++;
                     }
-                    while ((ret == -22 && aaa <= ciclosPossiveis || ret == -10) && (cronometro.ElapsedMilliseconds < timeOut || timeOut == 0));
+                    while ((ret == -22 && leituras <= ciclosPossiveis || ret == -10) && (cronometro.ElapsedMilliseconds < timeOut || timeOut == 0));
                 }
                 else
                 {
-                    return 771;
+                    return VirdiDefinicoes.Error.CAPTURE_TIMEOUT;
                 }
                 if (ret == -10)
                 {
-                    return 771;
+                    return VirdiDefinicoes.Error.CAPTURE_TIMEOUT;
                 }
                 if (ret == -21)
                 {
-                    return 769;
+                    return VirdiDefinicoes.Error.USER_CANCEL;
                 }
 
                 if (ret != 0)
@@ -546,16 +546,16 @@ namespace UCBioBSP.Cama
             while (qualidade < MetodosExportados.gMinQualidadeBioCad && !(cont > 3));
             cronometro.Stop();
 
-            Bitmap baxa;
+            Bitmap imagem;
             //criar a imagem para ser mandada pra bsp (000s)
-            using (Bitmap a = new Bitmap(nomeArquivoTemporario))
+            using (Bitmap lida = new Bitmap(nomeArquivoTemporario))
             {
-                baxa = new Bitmap(a);
+                imagem = new Bitmap(lida);
             }
 
-            ajustaImagem(ref baxa);
+            ajustaImagem(ref imagem);
      
-            addTemplateTemporario(templateUnico, baxa, out phCapturedFIR);
+            addTemplateTemporario(templateUnico, imagem, out phCapturedFIR);
 
             return 0;
         }
@@ -615,7 +615,7 @@ namespace UCBioBSP.Cama
             template = new byte[templateUnico?498:499];
             template[0] = 0;
             //buffer
-            if (phCapturedFIR < TAM_BUFER_CIRCULA_AND_ID_TEMP)
+            if (phCapturedFIR < TAM_BUFFER_CIRCULAR_AND_ID_TEMP)
             {
                 if(bufferDigital[phCapturedFIR].idsPessoa != null && !templateUnico)
                 {
@@ -639,14 +639,14 @@ namespace UCBioBSP.Cama
                     Array.Copy(bufferDigital[phCapturedFIR].Template, 0, template, template.Length - 498, 498);
                 }
             }
-            else if (phCapturedFIR == 100)//temporario
+            else if (phCapturedFIR == TAM_BUFFER_CIRCULAR_AND_ID_TEMP)//temporario
             {
                 Array.Copy(templateTemporario.Template, 0, template, template.Length - 498, 498);
                 
             }
             else
             {
-                return 1; ;
+                return VirdiDefinicoes.Error.INVALID_HANDLE;
             }
             return  0;
         }
@@ -654,11 +654,11 @@ namespace UCBioBSP.Cama
        public Bitmap getImagem(uint phCapturedFIR)
        {
             //buffer
-            if (phCapturedFIR < TAM_BUFER_CIRCULA_AND_ID_TEMP)
+            if (phCapturedFIR < TAM_BUFFER_CIRCULAR_AND_ID_TEMP)
             {
                return bufferDigital[phCapturedFIR].Imagem;
             }
-            else if (phCapturedFIR == 100)//temporario
+            else if (phCapturedFIR == TAM_BUFFER_CIRCULAR_AND_ID_TEMP)//temporario
             {
                 return templateTemporario.Imagem;
             }
@@ -744,10 +744,10 @@ namespace UCBioBSP.Cama
 
             Thread.Sleep(50);
             busyIsLock();
-            int quantTemp = ASO15_DEF.SFEP_Match2Template(ref temp1[0], ref temp2[0], securityLevel);
+            int resultado = ASO15_DEF.SFEP_Match2Template(ref temp1[0], ref temp2[0], securityLevel);
             busyUnlock();
 
-            compativeis = quantTemp == 0;
+            compativeis = resultado == 0;
             return 0;
         }
 
@@ -759,7 +759,7 @@ namespace UCBioBSP.Cama
             busyUnlock();
             if (num != 0)
             {
-                return 0x408;
+                return VirdiDefinicoes.Error.FASTSEARCH_NOUSER_EXIST;
             }
             return 0;
         }
@@ -768,8 +768,7 @@ namespace UCBioBSP.Cama
 
 
         /// <summary>
-        /// Percentage of nonzero bytes among indexes 1 to Length-3, scaled by 100 because the
-        /// buffer-size constant happens to be 100. For example, a 498-byte template with 48 zero
+        /// Percentage of nonzero bytes among indexes 1 to Length-3. For example, a 498-byte template with 48 zero
         /// bytes among 496 gives (496-48)*100/496 = 90. Byte 0 and the last byte are excluded from
         /// the count.
         /// </summary>
@@ -786,7 +785,7 @@ namespace UCBioBSP.Cama
 
             }
 
-            int porcentagem = (totalPixels - soma) * TAM_BUFER_CIRCULA_AND_ID_TEMP / totalPixels;
+            int porcentagem = (totalPixels - soma) * 100 / totalPixels;
 
             return porcentagem;
         }

@@ -212,7 +212,7 @@ namespace UCBioBSP.Virdi
         /// Takes the address that ConvertTemplateData wrote to ppConvertedData.
         /// </summary>
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 UCBioAPI_FreeData(IntPtr pDarta);
+        public static extern UInt32 UCBioAPI_FreeData(IntPtr pData);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 UCBioAPI_FreeExportData(ref VirdiDefinicoes.ucbioapi_export_data pExportData);
@@ -280,11 +280,11 @@ namespace UCBioBSP.Virdi
         public static extern UInt32 UCBioAPI_GetFpCountFromFastSearchDB(UInt32 handle, out UInt32 pDataCount);
 
         /// <summary>
-        /// nDataInde is an index and should be below the count reported by
+        /// nDataIndex is an index and should be below the count reported by
         /// UCBioAPI_GetFpCountFromFastSearchDB.
         /// </summary>
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 UCBioAPI_GetFpInfoFromFastSearchDB(UInt32 handle, UInt32 nDataInde, ref VirdiDefinicoes.ucbioapi_fastsearch_fp_info FpInfo);
+        public static extern UInt32 UCBioAPI_GetFpInfoFromFastSearchDB(UInt32 handle, UInt32 nDataIndex, ref VirdiDefinicoes.ucbioapi_fastsearch_fp_info FpInfo);
 
         [DllImport("UCBioBSP.dll", CallingConvention = CallingConvention.StdCall)]
         public static unsafe extern UInt32 UCBioAPI_CheckFpExistInFastSearchDB(UInt32 handle, VirdiDefinicoes.ucbioapi_fastsearch_fp_info* pFpInfo, ref Boolean pExist);

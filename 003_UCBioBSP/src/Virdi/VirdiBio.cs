@@ -33,18 +33,16 @@ namespace UCBioBSP.Virdi
             VirdiDefinicoes.FIR_HEADER hd;
             hd = new VirdiDefinicoes.FIR_HEADER();
             hd.DataLength = (uint)(499 * quant);
-            // 0x12 is FIR_DATA_TYPE.ENCRYPTED (0x10) combined with PROCESSED (2).
-            hd.DataType = Convert.ToUInt16(0x12);
-            // 3 is FIR_PURPOSE.ENROLL.
-            hd.Purpose = Convert.ToUInt16(3);
+            hd.DataType = (ushort)(VirdiDefinicoes.Type.FIR_DATA_TYPE.ENCRYPTED | VirdiDefinicoes.Type.FIR_DATA_TYPE.PROCESSED);
+            hd.Purpose = (ushort)VirdiDefinicoes.Type.FIR_PURPOSE.ENROLL;
             // Truncated to 16 bits. Values outside 0–65535 wrap silently.
             hd.Quality = (ushort)qualidade;
             hd.Reserved = 0;
-            hd.Version = Convert.ToUInt16(1);
+            hd.Version = 1;
             hd.OptionalData = new VirdiDefinicoes.FIR_OPTIONAL_DATA();
             // Must be the byte size of the header struct itself: 72 with the layout above.
             // Changing any field in FIR_HEADER or its nested structs changes this value.
-            hd.Length = Convert.ToUInt32(sizeof(VirdiDefinicoes.FIR_HEADER));
+            hd.Length = (uint)sizeof(VirdiDefinicoes.FIR_HEADER);
             return hd;
         }
     }

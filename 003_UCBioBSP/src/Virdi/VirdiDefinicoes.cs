@@ -500,7 +500,7 @@ namespace UCBioBSP.Virdi
         public struct FIR_UUID_INFO
         {
             public uint Index;
-            public UuidBuffer UUI;
+            public UuidBuffer UUID;
 
             /// <summary>
             /// Size = 0x10 reserves 16 bytes even though only one byte field is declared. Reach the
