@@ -477,7 +477,6 @@ public int Identify_1_N(byte[] template, out string cracha, FbConnection conn)
                         //removendo digital da memória do RRD
                         RemoveFromDB((uint)Integra.Functions.StrToIntDef(Reader["codigo"].ToString(), 0));
                     } while (Reader.Read());
-                    Integra.Functions.CloseReader(ref Reader);
                 }
             }
             catch (Exception ex)

@@ -768,9 +768,9 @@ namespace UCBioBSP.Cama
 
 
         /// <summary>
-        /// Percentage of nonzero bytes among indexes 1 to Length-3. For example, a 498-byte template with 48 zero
-        /// bytes among 496 gives (496-48)*100/496 = 90. Byte 0 and the last byte are excluded from
-        /// the count.
+        /// Percentage of nonzero bytes among indexes 1 to Length-3. For example, a 498-byte
+        /// template with 48 zero bytes among 496 gives (496-48)*100/496 = 90. Byte 0 and the last
+        /// byte are excluded from the count.
         /// </summary>
         public int calculaQualidade(byte[] templates)
         {   
